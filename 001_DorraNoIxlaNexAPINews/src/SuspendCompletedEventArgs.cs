@@ -1,0 +1,36 @@
+using System;
+
+namespace DorraNo.IxlaNex.API.News
+{
+    /// <summary>
+    /// Completion of an asynchronous Suspend. Only the library constructs it, and it stores values
+    /// as given, so UID and UserToken come back unchanged for matching the result to its request.
+    /// </summary>
+    public class SuspendCompletedEventArgs : EventArgs
+    {
+        private Exception m_Error = null;
+        private string m_UID = null;
+        private object m_UserToken = null;
+
+        internal SuspendCompletedEventArgs(Exception error, string uid, object usertoken)
+        {
+            m_Error = error;
+            m_UID = uid;
+            m_UserToken = usertoken;
+        }
+
+        /// <summary>
+        /// Exception if suspend fails. Normally it is a TransactionFailureException.
+        /// </summary>
+        public Exception Error { get { return m_Error; } }
+        /// <summary>
+        /// Suspend/Resume operation was applied to this transaction
+        /// </summary>
+        public string UID { get { return m_UID; } }
+        /// <summary>
+        /// Whatever object argument passed to the original
+        /// asynchronous Suspend method.
+        /// </summary>
+        public object UserToken { get { return m_UserToken; } }
+    }
+}
