@@ -41,7 +41,7 @@ namespace DorraNo.IxlaNex.API.News
         bool m_SuppressTempStories = false;
 
 
-        MetaDataType m_MetaData = MetaDataType.MT_SYMBOLS_AND_CODES;
+        MetaDataType m_MetaData = MetaDataType.TickersAndCodes;
         uint m_IntersetLevel = 1;
         string m_FilterString = "*";
         int m_Relevance = -1;
@@ -1277,7 +1277,7 @@ namespace DorraNo.IxlaNex.API.News
             int mdValue = ((int)MetaData);
             // MT_SYMBOLS_ONLY is sent as 7, and a value that converts to 0 adds no B flag. Parse
             // reads only a single digit after B.
-            if (MetaData == MetaDataType.MT_SYMBOLS_ONLY)
+            if (MetaData == MetaDataType.TickerOnly)
             {
                 mdValue = 7;
             }
@@ -1522,7 +1522,7 @@ namespace DorraNo.IxlaNex.API.News
                 bool suppressTempStories = false;
                 bool isTaggedOnly = false;
 
-                MetaDataType md = MetaDataType.MT_NONE;
+                MetaDataType md = MetaDataType.None;
                 int rel = -1;
                 if (-1 != paraPos)
                 {

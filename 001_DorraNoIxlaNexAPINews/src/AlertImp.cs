@@ -626,34 +626,37 @@ namespace DorraNo.IxlaNex.API.News
         private void OnRetrieveCompleted(AlertMgrRetrievalCompletedEventArgs e)
         {
             // Both handlers are copied and the callback is cleared before invoking, so each
-            // callback fires at most once. Handler exceptions are logged rather than allowed to
-            // escape into the task queue.
+            // callback fires at most once. They run on a pool thread, so a handler may call the
+            // manager's blocking members; their exceptions are logged.
             EventHandler<AlertMgrRetrievalCompletedEventArgs> proxyHandler = this.Completed;
             EventHandler<AlertMgrRetrievalCompletedEventArgs> callback = this.m_CompletedCallBack;
             m_CompletedCallBack = null;
 
-            if (null != proxyHandler)
+            MyThreadPool.Execute(delegate(object state)
             {
-                try
+                if (null != proxyHandler)
                 {
-                    proxyHandler(this, e);
+                    try
+                    {
+                        proxyHandler(this, e);
+                    }
+                    catch (Exception ex)
+                    {
+                        this.m_Logger.LogError(ModuleLogID.Error, ex.Message);
+                    }
                 }
-                catch (Exception ex)
+                if (null != callback)
                 {
-                    this.m_Logger.LogError(ModuleLogID.Error, ex.Message);
+                    try
+                    {
+                        callback(this, e);
+                    }
+                    catch (Exception ex)
+                    {
+                        this.m_Logger.LogError(ModuleLogID.Error, ex.Message);
+                    }
                 }
-            }
-            if (null != callback)
-            {
-                try
-                {
-                    callback(this, e);
-                }
-                catch (Exception ex)
-                {
-                    this.m_Logger.LogError(ModuleLogID.Error, ex.Message);
-                }
-            }
+            });
         }
 
         public event EventHandler<AlertMgrRetrievalCompletedEventArgs> Completed;

@@ -114,7 +114,7 @@ namespace DorraNo.IxlaNex.API.News
 				throw new ArgumentNullException("cxnInfo.ServerPort");
 			}
 
-			if (cxnInfo.CxnMethod == ConnectionMethod.ProxyServer)
+			if (cxnInfo.CxnMethod == ConnectionMethod.HttpProxy)
 			{
 				if (string.IsNullOrEmpty(cxnInfo.ProxyServerName))
 				{
@@ -198,7 +198,14 @@ namespace DorraNo.IxlaNex.API.News
 			{
 				if (m_ConnectResponse.Connector != null)
 				{
-					m_ConnectResponse.Connector.Shutdown(SocketShutdown.Both);
+					try
+					{
+						m_ConnectResponse.Connector.Shutdown(SocketShutdown.Both);
+					}
+					catch (SocketException)
+					{
+						// A connection the peer reset cannot be shut down; it is closed all the same.
+					}
 					m_ConnectResponse.Connector.Close();
 				}
 				m_ConnectResponse = null;
@@ -763,7 +770,14 @@ namespace DorraNo.IxlaNex.API.News
 				{
 					if (m_ConnectResponse.Connector != null)
 					{
-						m_ConnectResponse.Connector.Shutdown(SocketShutdown.Both);
+						try
+						{
+							m_ConnectResponse.Connector.Shutdown(SocketShutdown.Both);
+						}
+						catch (SocketException)
+						{
+							// A connection the peer reset cannot be shut down; it is closed all the same.
+						}
 						m_ConnectResponse.Connector.Close();
 					}
 					m_ConnectResponse = null;
@@ -1199,7 +1213,7 @@ namespace DorraNo.IxlaNex.API.News
 
 		private static INetworkConnector MakeNetworkConnector(ConnectionInfo cxnInfo, IEventLogger logger)
 		{
-			if (cxnInfo.CxnMethod == ConnectionMethod.ProxyServer)
+			if (cxnInfo.CxnMethod == ConnectionMethod.HttpProxy)
 			{
 				return new HttpProxyConnector(cxnInfo, logger);
 			}

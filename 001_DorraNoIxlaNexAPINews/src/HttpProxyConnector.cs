@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using DorraNo.Diagnostics;
 
 namespace DorraNo.IxlaNex.API.News
 {

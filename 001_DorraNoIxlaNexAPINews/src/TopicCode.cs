@@ -43,8 +43,8 @@ namespace DorraNo.IxlaNex.API.News
         }
         public ITopicCode Clone()
         {
-            ITopicCode ncode = (ITopicCode)MemberwiseClone();
-            ncode.Children.Clear();
+            TopicCode ncode = (TopicCode)MemberwiseClone();
+            ncode.m_Children = new List<ITopicCode>();
             foreach (var child in m_Children)
             {
                 ncode.Children.Add(child.Clone());

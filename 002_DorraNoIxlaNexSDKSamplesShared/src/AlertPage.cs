@@ -90,7 +90,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 
 		public void Shutdown(bool shuttingdown) {
 			m_Alert.AlertReady -= OnAlertReady;
-			if (AlertState.Listening == m_Alert.State) {
+			if (AlertState.Streaming == m_Alert.State) {
 				m_Alert.StopStreaming();
 			}
 			if (shuttingdown) {

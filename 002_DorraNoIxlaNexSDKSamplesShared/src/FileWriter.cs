@@ -58,7 +58,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             builder.AppendLine();
             builder.AppendLine(headline.Synopsis);
             builder.AppendLine();
-            builder.AppendLine(headline.TickerSymbols);
+            builder.AppendLine(headline.ExchangeTickerSymbols);
             File.WriteAllText(this.m_OutputRoot + path + str2, builder.ToString());
         }
     }

@@ -2,6 +2,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 	using System;
 	using System.Text;
 	using System.IO;
+	using DorraNo.IxlaNex.API.News;
 
 	public class LoginInfo : ILoginInfo {
 		private static int RetrieveCount;
@@ -132,7 +133,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 				ProxyServerPort,
 				ProxyUserName,
 				ProxyPassword,
-				DirectConnection ? ConnectionMethod.Direct : ConnectionMethod.Proxy,
+				DirectConnection ? ConnectionMethod.Direct : ConnectionMethod.HttpProxy,
 				"");
 		}
 

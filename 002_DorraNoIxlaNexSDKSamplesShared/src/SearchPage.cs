@@ -191,7 +191,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             {
                 m_rdMetaDataCodesOnly.Checked = true;
             }
-            else if (m_Search.MetaData == MetaDataType.TickerCodes)
+            else if (m_Search.MetaData == MetaDataType.TickersAndCodes)
             {
                 m_rdMetaDataTickerCodes.Checked = true;
             }
@@ -263,7 +263,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             }
             else if (m_rdMetaDataTickerCodes.Checked)
             {
-                m_Search.MetaData = MetaDataType.TickerCodes;
+                m_Search.MetaData = MetaDataType.TickersAndCodes;
             }
             
             // save the relevance data

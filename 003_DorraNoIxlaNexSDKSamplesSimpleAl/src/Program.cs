@@ -50,9 +50,9 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleAlertConsole
                                                       m_LoginInfo.ProxyServerPort,
                                                       m_LoginInfo.ProxyUserName,
                                                       m_LoginInfo.ProxyPassword,
-                                                      m_LoginInfo.DirectConnection ? ConnectionMethod.Direct : ConnectionMethod.Http, "");
+                                                      m_LoginInfo.DirectConnection ? ConnectionMethod.Direct : ConnectionMethod.HttpProxy, "");
 
-      m_IxlaNex = new IxlaNexSession(connectinfo);
+      m_IxlaNex = new IxlaNexSession(connectinfo, (IEventListener)null);
       m_IxlaNex.EventLoggerConfig.LogLvl = LogLevel.Info;  // 0=None, 1=Critical, 2=Error, 4=Warning, 8=Info, 255=All
       m_IxlaNex.ConnectionStatusChanged += OnConnectionStatusChanged;
 
@@ -61,7 +61,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleAlertConsole
         DataSink += m_Consolewriter.HandleHeadlines;
       }
 
-      m_IxlaNex.Start();
+      m_IxlaNex.Start(null);
 
       // Polls every 500 ms until Escape is pressed or a callback sets the flag on failure; the
       // flag is not set on success.
@@ -106,7 +106,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleAlertConsole
       {
         m_AlertMgr = m_IxlaNex.GetAlertMgr();
         m_AlertMgr.Completed += OnAlertMgrRetrievalCompleted;
-        m_AlertMgr.RetrieveAsync();
+        m_AlertMgr.RetrieveAsync(null);
       }
       else // error
       {
@@ -149,7 +149,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleAlertConsole
         LoadAlertFilters();
 
         m_Alert.AlertReady += OnAlertReady;
-        m_Alert.StartStreamingAsync();
+        m_Alert.StartStreamingAsync(null);
       }
       else
       {

@@ -41,10 +41,10 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleSearchConsole
                 m_LoginInfo.ProxyServerPort,
                 m_LoginInfo.ProxyUserName,
                 m_LoginInfo.ProxyPassword,
-                m_LoginInfo.DirectConnection ? ConnectionMethod.Direct : ConnectionMethod.Proxy,
+                m_LoginInfo.DirectConnection ? ConnectionMethod.Direct : ConnectionMethod.HttpProxy,
                 "");
 
-            m_IxlaNex = new IxlaNexSession(connectionInfo);
+            m_IxlaNex = new IxlaNexSession(connectionInfo, (IEventListener)null);
             m_IxlaNex.EventLoggerConfig.LogLvl = LogLevel.Warning;
 
             m_IxlaNex.ConnectionStatusChanged += new EventHandler<ConnectionStatusChangedEventArgs>(OnConnectionStatusChanged);

@@ -30,10 +30,10 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleWireSourcesDisplayConsole
                 m_LoginInfo.UserName, m_LoginInfo.Password, "",
                 Product.Name, Product.Version,
                 m_LoginInfo.ProxyServerName, m_LoginInfo.ProxyServerPort, m_LoginInfo.ProxyUserName, m_LoginInfo.ProxyPassword,
-                m_LoginInfo.DirectConnection ? ConnectionMethod.DirectConnect : ConnectionMethod.IxlaNexProxyServer, "");
+                m_LoginInfo.DirectConnection ? ConnectionMethod.Direct : ConnectionMethod.HttpProxy, "");
 
             // Create object to encapsulate communication with IxlaNex server.
-            m_IxlaNex = new IxlaNexSession(initInfo, null);
+            m_IxlaNex = new IxlaNexSession(initInfo, (IEventListener)null);
 
             // Set up event log to show warning and errors. (Event logging is off by default, except for fatal errors.)
             m_IxlaNex.EventLoggerConfig.LogLvl = LogLevel.Warning;
@@ -43,7 +43,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleWireSourcesDisplayConsole
             m_IxlaNex.ConnectionStatusChanged += new EventHandler<ConnectionStatusChangedEventArgs>(OnConnectionStatusChanged);
 
             // Start the communication thread.
-            m_IxlaNex.Start();
+            m_IxlaNex.Start(null);
 
             // Wait until the connection succeeds or fails.
             m_Done.WaitOne();
