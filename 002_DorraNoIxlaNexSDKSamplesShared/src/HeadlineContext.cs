@@ -88,6 +88,8 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             s.SelectionForeColor = SystemColors.HighlightText;
             s.WrapMode = DataGridViewTriState.False;
             this.m_Headlines.DefaultCellStyle = s;
+            // Rows as high as the 12 pt cell font; in lower rows Mono draws no text.
+            this.m_Headlines.RowTemplate.Height = 0x1c;
             this.m_Headlines.Location = new Point(0, 0);
             this.m_Headlines.MultiSelect = false;
             this.m_Headlines.Name = "m_Headlines";
