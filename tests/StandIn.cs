@@ -26,7 +26,19 @@ namespace DorraNo.IxlaNex.API.News.Tests
             string line;
             while ((line = m_Server.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
             Assert.NotNull(line);
+            // Keeps reading what the server prints, so that a full pipe never stalls it.
+            Output = new BlockingQueue<string>();
+            new System.Threading.Thread(() =>
+            {
+                string l;
+                while ((l = m_Server.StandardOutput.ReadLine()) != null) { Output.Add(l); }
+            }) { IsBackground = true }.Start();
         }
+
+        /// <summary>
+        /// The lines the server printed after it began listening.
+        /// </summary>
+        public BlockingQueue<string> Output { get; private set; }
 
         public int Port { get; private set; }
 
@@ -79,9 +91,10 @@ namespace DorraNo.IxlaNex.API.News.Tests
         /// <summary>
         /// Starts a session and returns it with the queue of its connection status changes.
         /// </summary>
-        public IxlaNexSession Open(ConnectionInfo cxn, out BlockingQueue<ConnectionStatusChangedEventArgs> status)
+        public IxlaNexSession Open(ConnectionInfo cxn, out BlockingQueue<ConnectionStatusChangedEventArgs> status, IEventListener listener = null)
         {
-            IxlaNexSession session = new IxlaNexSession(cxn, Path.Combine(Path.GetTempPath(), "ixlanex-test-logs"));
+            IxlaNexSession session = listener != null ? new IxlaNexSession(cxn, listener)
+                : new IxlaNexSession(cxn, Path.Combine(Path.GetTempPath(), "ixlanex-test-logs"));
             BlockingQueue<ConnectionStatusChangedEventArgs> q = new BlockingQueue<ConnectionStatusChangedEventArgs>();
             session.ConnectionStatusChanged += (s, e) => q.Add(e);
             session.Start(null);
@@ -92,10 +105,10 @@ namespace DorraNo.IxlaNex.API.News.Tests
         /// <summary>
         /// A session of the demo account that has logged in.
         /// </summary>
-        public IxlaNexSession Connect()
+        public IxlaNexSession Connect(IEventListener listener = null)
         {
             BlockingQueue<ConnectionStatusChangedEventArgs> status;
-            IxlaNexSession session = Open(Cxn("demo", "demo123"), out status);
+            IxlaNexSession session = Open(Cxn("demo", "demo123"), out status, listener);
             Assert.Null(status.Take().Error);
             return session;
         }
