@@ -114,4 +114,19 @@ namespace DorraNo.IxlaNex.API.News.Tests
             return m_Items.TryTake(out item, timeout);
         }
     }
+
+    /// <summary>
+    /// Keeps each line a session's logger lets through as "sessionID level message".
+    /// </summary>
+    public sealed class LogLines : IEventListener
+    {
+        public readonly BlockingQueue<string> Lines = new BlockingQueue<string>();
+
+        public void Write(int sessionID, LogLevel level, ModuleLogID id, string message)
+        {
+            Lines.Add(sessionID + " " + level + " " + message);
+        }
+
+        public void Dispose() { }
+    }
 }

@@ -80,15 +80,11 @@ namespace DorraNo.IxlaNex.API.News.Tests
         internal static void StoreAlert(StandIn server, string filter)
         {
             IxlaNexSession session = server.Connect();
-            BlockingQueue<AlertMgrRetrievalCompletedEventArgs> retrieved = new BlockingQueue<AlertMgrRetrievalCompletedEventArgs>();
-            session.GetAlertMgr().RetrieveAsync(null, (s, e) => retrieved.Add(e));
-            Assert.Null(retrieved.Take().Error);
-            IAlert alert = session.GetAlertMgr().CreateAlertObject("Alert For Demo");
+            List<IAlert> alerts;
+            IAlert alert = ServiceTests.RetrievedAlertMgr(session, out alerts).CreateAlertObject("Alert For Demo");
             alert.FilterString = filter;
             alert.BackFillEnabled = true;
-            BlockingQueue<UpdateCompletedEventArgs> updated = new BlockingQueue<UpdateCompletedEventArgs>();
-            alert.UpdateAsync(null, (s, e) => updated.Add(e));
-            Assert.Null(updated.Take().Error);
+            Assert.Null(ServiceTests.Update(alert));
             session.Stop();
         }
 
@@ -196,8 +192,8 @@ namespace DorraNo.IxlaNex.API.News.Tests
         {
             using (StandIn server = new StandIn())
             {
-                SentFrames frames = new SentFrames();
-                IxlaNexSession session = server.Connect(frames);
+                LogLines log = new LogLines();
+                IxlaNexSession session = server.Connect(log);
                 session.EventLoggerConfig.LogLvl = LogLevel.Info;
                 UiThread ui = UiThread.Loop;
                 int ends = ui.Ends;
@@ -220,7 +216,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
                 // Close deletes the alert and stops the session at once. The program's process ends
                 // then, but this one lives on, so the session's shutdown may reach the server
                 // first: the delete is awaited on the socket, and the server's part is ServiceTests'.
-                while (!frames.Sent.Take().EndsWith("Payload[K 1|]")) { }
+                while (!log.Lines.Take().EndsWith("Payload[K 1|]")) { }
             }
         }
 
@@ -275,21 +271,6 @@ namespace DorraNo.IxlaNex.API.News.Tests
                 Assert.True(ui.EndsAfter(ends), "Exit did not end the message loop");
             }
         }
-    }
-
-    /// <summary>
-    /// Keeps the frames a session logs as sent on its socket, at LogLevel.Info.
-    /// </summary>
-    public sealed class SentFrames : IEventListener
-    {
-        public readonly BlockingQueue<string> Sent = new BlockingQueue<string>();
-
-        public void Write(int sessionID, LogLevel level, ModuleLogID id, string message)
-        {
-            if (id == ModuleLogID.SocketTxByte && message.Contains(" bytes sent ")) { Sent.Add(message); }
-        }
-
-        public void Dispose() { }
     }
 
     /// <summary>

@@ -98,9 +98,9 @@ namespace DorraNo.IxlaNex.API.News.Tests
         [Fact]
         public void LoggerPassesOnlyLevelsUpToLogLvl()
         {
-            List<string> lines = new List<string>();
+            LogLines log = new LogLines();
             EventLogger logger = new EventLogger(3);
-            logger.Listener = new ListListener(lines);
+            logger.Listener = log;
 
             logger.LogError(ModuleLogID.Error, "before");
             logger.LogLvl = LogLevel.Warning;
@@ -109,7 +109,9 @@ namespace DorraNo.IxlaNex.API.News.Tests
             logger.LogLvl = LogLevel.All;
             logger.LogVerbose(ModuleLogID.Trace, "verbose");
 
-            Assert.Equal(new[] { "3 Error error", "3 All verbose" }, lines);
+            Assert.Equal("3 Error error", log.Lines.Take());
+            Assert.Equal("3 All verbose", log.Lines.Take());
+            Assert.False(log.Lines.TryTake(0));
         }
 
         [Fact]
@@ -134,17 +136,6 @@ namespace DorraNo.IxlaNex.API.News.Tests
             Assert.False(inline);
             Assert.Equal(50, order.Count);
             for (int i = 0; i < 50; i++) Assert.Equal(i, order[i]);
-        }
-
-        private class ListListener : IEventListener
-        {
-            private List<string> m_Lines;
-            public ListListener(List<string> lines) { m_Lines = lines; }
-            public void Write(int sessionID, LogLevel level, ModuleLogID id, string message)
-            {
-                m_Lines.Add(sessionID + " " + level + " " + message);
-            }
-            public void Dispose() { }
         }
     }
 }

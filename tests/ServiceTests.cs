@@ -11,7 +11,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
     /// </summary>
     public class ServiceTests
     {
-        private static IAlertMgr RetrievedAlertMgr(IxlaNexSession session, out List<IAlert> alerts)
+        internal static IAlertMgr RetrievedAlertMgr(IxlaNexSession session, out List<IAlert> alerts)
         {
             IAlertMgr mgr = session.GetAlertMgr();
             BlockingQueue<AlertMgrRetrievalCompletedEventArgs> done = new BlockingQueue<AlertMgrRetrievalCompletedEventArgs>();
@@ -22,7 +22,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
             return mgr;
         }
 
-        private static Exception Update(IAlert alert)
+        internal static Exception Update(IAlert alert)
         {
             BlockingQueue<UpdateCompletedEventArgs> done = new BlockingQueue<UpdateCompletedEventArgs>();
             alert.UpdateAsync(null, (s, e) => done.Add(e));

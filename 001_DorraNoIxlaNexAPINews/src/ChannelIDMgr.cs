@@ -20,7 +20,7 @@ namespace DorraNo.IxlaNex.API.News
         /// <summary>
         /// Returns the lowest free ID, or -1 when all are in use.
         /// </summary>
-        protected int Borrow()
+        public int BorrowID()
         {
             lock (m_InUse)
             {
@@ -38,7 +38,7 @@ namespace DorraNo.IxlaNex.API.News
         /// <summary>
         /// Takes the given ID; false when it is out of range or already in use.
         /// </summary>
-        protected bool Borrow(int id)
+        public bool BorrowID(int id)
         {
             lock (m_InUse)
             {
@@ -78,11 +78,6 @@ namespace DorraNo.IxlaNex.API.News
         public const int InvalidChannelID = -1;
 
         public ChannelIDMgr() : base(1, 255) { }
-
-        public int BorrowID()
-        {
-            return Borrow();
-        }
     }
 
     /// <summary>
@@ -93,15 +88,5 @@ namespace DorraNo.IxlaNex.API.News
         public const int InvalidProfileID = -1;
 
         public AlertIDMgr(int first, int count) : base(first, count) { }
-
-        public int BorrowID()
-        {
-            return Borrow();
-        }
-
-        public bool BorrowID(int id)
-        {
-            return Borrow(id);
-        }
     }
 }
