@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -76,55 +79,64 @@ namespace DorraNo.IxlaNex.API.News.Tests
             }
         }
 
-        [Fact]
-        public void DropIsReportedAndTheSessionReconnects()
+        private static Process StartProxy(int proxyPort, int serverPort)
         {
-            int port = StandIn.FreePort();
-            BlockingQueue<ConnectionStatusChangedEventArgs> status;
-            IxlaNexSession session;
-            using (StandIn server = new StandIn(port))
-            {
-                session = server.Open(server.Cxn("demo", "demo123"), out status);
-                Assert.Null(status.Take().Error);
-            }
-
-            ConnectionStatusChangedEventArgs e = status.Take();
-            Assert.IsType<DisconnectedException>(e.Error);
-            Assert.False(e.CancelRetry);
-            Assert.True(e.NextRetry > 0);
-
-            using (StandIn server = new StandIn(port))
-            {
-                do
-                {
-                    e = status.Take(30000);
-                }
-                while (e.Error != null);
-                Assert.Equal(365, session.AccountInfo.DaysToExpire);
-                session.Stop();
-            }
+            string conf = Path.Combine(Path.GetTempPath(), "tinyproxy-" + proxyPort + ".conf");
+            File.WriteAllText(conf, string.Format("Port {0}\nListen 127.0.0.1\nAllow 127.0.0.1\nConnectPort {1}\nTimeout 60\nMaxClients 10\n",
+                proxyPort, serverPort));
+            Process proxy = StandIn.Start("tinyproxy", "-d -c " + conf, true);
+            Thread.Sleep(500);
+            return proxy;
         }
 
+        /// <summary>
+        /// The session goes through tinyproxy, which is stopped and started again while the
+        /// stand-in runs. Up to a minute passes before the library's next drain.
+        /// </summary>
         [Fact]
-        public void ConnectsThroughTinyproxy()
+        public void ProxyDropIsReportedAndTheReconnectedSessionDrainsTheStreamingAlertAgain()
         {
             using (StandIn server = new StandIn())
             {
                 int proxyPort = StandIn.FreePort();
-                string conf = Path.Combine(Path.GetTempPath(), "tinyproxy-" + proxyPort + ".conf");
-                File.WriteAllText(conf, string.Format("Port {0}\nListen 127.0.0.1\nAllow 127.0.0.1\nConnectPort {1}\nTimeout 60\nMaxClients 10\n",
-                    proxyPort, server.Port));
-                System.Diagnostics.Process proxy = StandIn.Start("tinyproxy", "-d -c " + conf, true);
+                Process proxy = StartProxy(proxyPort, server.Port);
                 try
                 {
-                    Thread.Sleep(500);
                     ConnectionInfo cxn = new ConnectionInfo("127.0.0.1", server.Port.ToString(), "demo", "demo123", "",
                         "Tests", "1.0", "127.0.0.1", proxyPort.ToString(), "", "", ConnectionMethod.HttpProxy, "");
                     BlockingQueue<ConnectionStatusChangedEventArgs> status;
                     IxlaNexSession session = server.Open(cxn, out status);
-
                     Assert.Null(status.Take().Error);
-                    Assert.Equal(365, session.AccountInfo.DaysToExpire);
+
+                    List<IAlert> alerts;
+                    IAlert alert = ServiceTests.RetrievedAlertMgr(session, out alerts).CreateAlertObject("Survivor");
+                    alert.FilterString = "Reconnected";
+                    BlockingQueue<AlertEventArgs> ready = new BlockingQueue<AlertEventArgs>();
+                    alert.AlertReady += (s, e) => ready.Add(e);
+                    alert.StartStreamingAsync(null);
+                    while (!server.Output.Take().Contains("80 DI")) { }
+
+                    IStoryRead read = session.CreateStoryRead();
+                    BlockingQueue<StoryReadCompletedEventArgs> reads = new BlockingQueue<StoryReadCompletedEventArgs>();
+                    read.Completed += (s, e) => reads.Add(e);
+                    read.ResourceID = "ST1001";
+                    read.StartReadAsync(null);
+                    Assert.Null(reads.Take().Error);
+
+                    proxy.Kill();
+                    ConnectionStatusChangedEventArgs drop = status.Take();
+                    Assert.IsType<DisconnectedException>(drop.Error);
+                    Assert.False(drop.CancelRetry);
+                    Assert.True(drop.NextRetry > 0);
+                    Assert.IsType<ConnectionFailureException>(ready.Take().Error);
+
+                    proxy = StartProxy(proxyPort, server.Port);
+                    while (status.Take(30000).Error != null) { }
+                    server.Publish("STORY|BACK1|0|DN|5|Reconnected desk reports|Back.|IBM:9|TEC:5||The desk is back.");
+                    AlertEventArgs drained = ready.Take(75000);
+                    Assert.Null(drained.Error);
+                    Assert.Equal(new[] { "BACK1" }, drained.Headlines.Select(h => h.ResourceID));
+                    Assert.False(reads.TryTake(0));
                     session.Stop();
                 }
                 finally

@@ -15,6 +15,7 @@ namespace DorraNo.IxlaNex.API.News
         private MessageMgr m_MsgMgr;
         private IMessageContext m_Context;
         private bool m_Disposed;
+        private bool m_Pending;
 
         protected ChannelRequest(IAccountInfoInternal acctInfo, IEventLogger logger, MessageMgr msgMgr)
         {
@@ -48,6 +49,7 @@ namespace DorraNo.IxlaNex.API.News
             {
                 return ex;
             }
+            m_Pending = true;
             m_Context.SendMessage(new AlertControlMessage(m_AcctInfo, request));
             return null;
         }
@@ -56,8 +58,11 @@ namespace DorraNo.IxlaNex.API.News
         {
             m_TaskQueue.Post(delegate(object s)
             {
-                if (sender == m_Context)
+                // An error, such as the one every channel gets when the connection drops, is
+                // reported only while a request of this channel is pending.
+                if (sender == m_Context && (m_Pending || !e.Error))
                 {
+                    m_Pending = !e.Error && !e.End;
                     OnReply(e, !e.Error ? null : string.IsNullOrEmpty(e.Data)
                         ? (Exception)new ConnectionFailureException("Network connection failed.")
                         : new QueryErrorException(e.Data));

@@ -863,8 +863,7 @@ namespace DorraNo.IxlaNex.API.News
 		#region story read
 
 		/// <summary>
-		/// Returns null when the session is not started or has no live message manager, for example
-		/// between a drop and a reconnect.
+		/// Returns null when the session is not started or has not connected yet.
 		/// </summary>
 		public IStoryRead CreateStoryRead()
 		{
@@ -1097,10 +1096,10 @@ namespace DorraNo.IxlaNex.API.News
 
 		#region Connection status changed event
 		/// <summary>
-		/// A non-null err means the link is gone. The message manager is stopped and the next retry
-		/// delay is taken, while next stays -1 on success. On success with automatic alert
-		/// retrieval, the status event waits until retrieval completes, and the early return keeps
-		/// it from firing twice.
+		/// A non-null err means the link is gone. The message manager is stopped, kept for the
+		/// reconnect to restart, and the next retry delay is taken, while next stays -1 on success.
+		/// On success with automatic alert retrieval, the status event waits until retrieval
+		/// completes, and the early return keeps it from firing twice.
 		/// </summary>
 		private void OnConnectionChanged(Exception err, bool cancelRetry, EventHandler<ConnectionStatusChangedEventArgs> callback)
 		{
@@ -1111,7 +1110,6 @@ namespace DorraNo.IxlaNex.API.News
 				if (m_msgMgr != null)
 				{
 					m_msgMgr.Stop();
-					m_msgMgr = null;
 				}
 			}
 

@@ -200,7 +200,7 @@ namespace DorraNo.IxlaNex.Stubs.NewsServer
             {
                 foreach (Profile profile in m_State.ProfilesOf(m_Account.Number).Values)
                 {
-                    if (profile.Streaming && profile.StreamConnection == this)
+                    if (profile.Streaming)
                     {
                         SendCollected(profile);
                     }
@@ -312,13 +312,8 @@ namespace DorraNo.IxlaNex.Stubs.NewsServer
             {
                 m_State.Sessions.Remove(m_Account.User);
             }
-            foreach (Profile profile in m_State.ProfilesOf(m_Account.Number).Values)
-            {
-                if (profile.StreamConnection == this)
-                {
-                    StopStreaming(profile);
-                }
-            }
+            // Streaming profiles stay streaming on their remembered channels, so the drain of a
+            // client that reconnects after a drop reaches them again.
             m_Account = null;
         }
 
@@ -545,14 +540,12 @@ namespace DorraNo.IxlaNex.Stubs.NewsServer
         private void StartStreaming(Profile profile, int channel)
         {
             profile.Streaming = true;
-            profile.StreamConnection = this;
             profile.StreamChannel = channel;
         }
 
         private static void StopStreaming(Profile profile)
         {
             profile.Streaming = false;
-            profile.StreamConnection = null;
         }
 
         /// <summary>

@@ -17,9 +17,8 @@ namespace DorraNo.IxlaNex.Stubs.NewsServer
         public bool Active;
         public bool Streaming;
         /// <summary>
-        /// Where a streaming profile's headlines go.
+        /// Where a streaming profile's headlines go, on whichever connection its account drains.
         /// </summary>
-        public Connection StreamConnection;
         public int StreamChannel;
         public Selection Selection;
         public List<Story> Collected = new List<Story>();
