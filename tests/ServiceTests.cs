@@ -170,15 +170,19 @@ namespace DorraNo.IxlaNex.API.News.Tests
         {
             using (StandIn server = new StandIn())
             {
-                IxlaNexSession session = server.Connect();
+                LogLines log = new LogLines();
+                IxlaNexSession session = server.Connect(log);
+                session.EventLoggerConfig.LogLvl = LogLevel.All;
                 ICodeListLookup lookup = session.CreateCodeListLookup();
                 BlockingQueue<CodeListEventArgs> done = new BlockingQueue<CodeListEventArgs>();
                 lookup.Completed += (s, e) => done.Add(e);
+                lookup.Completed += (s, e) => { throw new InvalidOperationException("handler fault"); };
 
                 lookup.LookupAsync("token");
                 CodeListEventArgs e1 = done.Take();
                 Assert.Equal("token", e1.UserToken);
                 Assert.Contains(e1.CodeList.Find(c => c.Code == "TEC").Children, c => c.Code == "SEM");
+                while (!log.Lines.Take().Contains("handler fault")) { }
                 session.Stop();
             }
         }

@@ -52,7 +52,14 @@ namespace DorraNo.IxlaNex.API.News
                 EventHandler<CodeListEventArgs> copy = Completed;
                 if (copy != null)
                 {
-                    copy(this, e);
+                    try
+                    {
+                        copy(this, e);
+                    }
+                    catch (Exception ex)
+                    {
+                        m_Logger.LogError(ModuleLogID.Error, ex.Message);
+                    }
                 }
             });
         }

@@ -106,6 +106,7 @@ namespace DorraNo.IxlaNex.API.News
     {
         private string m_Folder;
         private StreamWriter m_Writer;
+        private object m_SyncLock = new object();
 
         public DefaultEventsListener(string folder)
         {
@@ -114,7 +115,7 @@ namespace DorraNo.IxlaNex.API.News
 
         public void Write(int sessionID, LogLevel level, ModuleLogID id, string message)
         {
-            lock (this)
+            lock (m_SyncLock)
             {
                 if (m_Writer == null)
                 {
@@ -128,7 +129,7 @@ namespace DorraNo.IxlaNex.API.News
 
         public void Dispose()
         {
-            lock (this)
+            lock (m_SyncLock)
             {
                 if (m_Writer != null)
                 {

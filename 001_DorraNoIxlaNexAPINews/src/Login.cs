@@ -38,6 +38,7 @@ namespace DorraNo.IxlaNex.API.News
         private IMessageContext m_Context;
         private object m_UserToken;
         private bool m_Done;
+        private object m_SyncLock = new object();
 
         public event EventHandler<LoginEventArgs> Completed;
 
@@ -52,7 +53,7 @@ namespace DorraNo.IxlaNex.API.News
             m_UserToken = userToken;
             msgMgr.CreateMessageContextAsync(delegate(CreateMessageContextEventArgs x)
             {
-                lock (this)
+                lock (m_SyncLock)
                 {
                     if (m_Done)
                     {
@@ -78,7 +79,7 @@ namespace DorraNo.IxlaNex.API.News
 
         public void Cancel()
         {
-            lock (this)
+            lock (m_SyncLock)
             {
                 if (m_Done)
                 {
@@ -95,7 +96,7 @@ namespace DorraNo.IxlaNex.API.News
 
         private void OnReply(object sender, InboundMessage e)
         {
-            lock (this)
+            lock (m_SyncLock)
             {
                 if (m_Done)
                 {

@@ -29,6 +29,7 @@ namespace DorraNo.IxlaNex.API.News
         private Timer m_Timer;
         private Stopwatch m_RoundTrip;
         private bool m_Stopped;
+        private object m_SyncLock = new object();
 
         public event EventHandler<PingTimeEventArgs> PingCompleted;
         public event EventHandler PingFailed;
@@ -43,7 +44,7 @@ namespace DorraNo.IxlaNex.API.News
         {
             msgMgr.CreateMessageContextAsync(delegate(CreateMessageContextEventArgs x)
             {
-                lock (this)
+                lock (m_SyncLock)
                 {
                     if (m_Stopped)
                     {
@@ -67,7 +68,7 @@ namespace DorraNo.IxlaNex.API.News
 
         public void Stop()
         {
-            lock (this)
+            lock (m_SyncLock)
             {
                 m_Stopped = true;
                 if (m_Timer != null)
@@ -86,7 +87,7 @@ namespace DorraNo.IxlaNex.API.News
 
         private void OnTimer(object state)
         {
-            lock (this)
+            lock (m_SyncLock)
             {
                 if (m_Stopped)
                 {
@@ -105,7 +106,7 @@ namespace DorraNo.IxlaNex.API.News
 
         private void OnReply(object sender, InboundMessage e)
         {
-            lock (this)
+            lock (m_SyncLock)
             {
                 if (m_Stopped || sender != m_Context)
                 {
@@ -169,10 +170,11 @@ namespace DorraNo.IxlaNex.API.News
         private int m_Count;
         private TimeSpan m_Last;
         private TimeSpan m_Total;
+        private object m_SyncLock = new object();
 
         public void Update(TimeSpan elapsed)
         {
-            lock (this)
+            lock (m_SyncLock)
             {
                 m_Count++;
                 m_Last = elapsed;
@@ -182,20 +184,20 @@ namespace DorraNo.IxlaNex.API.News
 
         public void Reset()
         {
-            lock (this)
+            lock (m_SyncLock)
             {
                 m_Count = 0;
                 m_Last = m_Total = TimeSpan.Zero;
             }
         }
 
-        public int PingCount { get { lock (this) { return m_Count; } } }
+        public int PingCount { get { lock (m_SyncLock) { return m_Count; } } }
 
-        public TimeSpan LastRoundTrip { get { lock (this) { return m_Last; } } }
+        public TimeSpan LastRoundTrip { get { lock (m_SyncLock) { return m_Last; } } }
 
         public TimeSpan AverageRoundTrip
         {
-            get { lock (this) { return m_Count == 0 ? TimeSpan.Zero : TimeSpan.FromTicks(m_Total.Ticks / m_Count); } }
+            get { lock (m_SyncLock) { return m_Count == 0 ? TimeSpan.Zero : TimeSpan.FromTicks(m_Total.Ticks / m_Count); } }
         }
     }
 }
