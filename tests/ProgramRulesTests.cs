@@ -8,7 +8,8 @@ using DorraNo.IxlaNex.SDK.Samples.SimpleSearchConsole;
 namespace DorraNo.IxlaNex.API.News.Tests
 {
     /// <summary>
-    /// Rules the program jobs rest on: 005's date ranges and the wire selection dialog.
+    /// Rules the program jobs rest on: 005's date ranges, the saved login and the wire selection
+    /// dialog.
     /// </summary>
     public class ProgramRulesTests
     {
@@ -17,21 +18,49 @@ namespace DorraNo.IxlaNex.API.News.Tests
         /// </summary>
         private static FilterInfo Read(string text)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "ixlanex-filter-" + Guid.NewGuid().ToString("N"));
+            return InNewFolder(() =>
+            {
+                File.WriteAllText("FilterInfo.txt", text);
+                FilterInfo filterInfo = new FilterInfo();
+                filterInfo.Retrieve();
+                return filterInfo;
+            });
+        }
+
+        private static T InNewFolder<T>(Func<T> work)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ixlanex-folder-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "FilterInfo.txt"), text);
             string before = Environment.CurrentDirectory;
             Environment.CurrentDirectory = dir;
             try
             {
-                FilterInfo filterInfo = new FilterInfo();
-                filterInfo.Retrieve();
-                return filterInfo;
+                return work();
             }
             finally
             {
                 Environment.CurrentDirectory = before;
             }
+        }
+
+        [Fact]
+        public void SavedLoginInfoHoldsNoClearPasswordAndIsReadBack()
+        {
+            string[] read = InNewFolder(() =>
+            {
+                LoginInfo saved = new LoginInfo();
+                saved.Password = "demo123";
+                saved.ProxyPassword = "proxy456";
+                saved.Save();
+                string text = File.ReadAllText("LoginInfo.txt");
+                LoginInfo again = new LoginInfo();
+                again.Retrieve();
+                return new[] { text, again.Password, again.ProxyPassword };
+            });
+            Assert.DoesNotContain("demo123", read[0]);
+            Assert.DoesNotContain("proxy456", read[0]);
+            Assert.Equal("demo123", read[1]);
+            Assert.Equal("proxy456", read[2]);
         }
 
         [Theory]

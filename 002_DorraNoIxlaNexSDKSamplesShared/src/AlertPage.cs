@@ -98,6 +98,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 			}
 			m_Alert = null;
 
+			m_HLContext.ReadStoryEvent -= OnReadStoryEvent;
 			m_StoryRead.Completed -= OnStoryReadCompleted;
 			m_StoryRead.Dispose();
 			m_StoryRead = null;
@@ -193,29 +194,30 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 		}
 
 		private void m_btnSelectWires_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
-			WiresSelectionWnd window = new WiresSelectionWnd(m_IxlaNex.AccountInfo.EntitledWires);
-			if (m_Alert.Include)
-				window.IncludedWireCodes = m_Alert.WireCodes;
-			else
-				window.ExcludedWireCodes = m_Alert.WireCodes;
+			using (WiresSelectionWnd window = new WiresSelectionWnd(m_IxlaNex.AccountInfo.EntitledWires)) {
+				if (m_Alert.Include)
+					window.IncludedWireCodes = m_Alert.WireCodes;
+				else
+					window.ExcludedWireCodes = m_Alert.WireCodes;
 
-			if (DialogResult.OK != window.ShowDialog())
-				return;
+				if (DialogResult.OK != window.ShowDialog())
+					return;
 
-			if (window.AllWiresIncluded) {
-				m_Alert.ExcludeWireCodes("");
-				return;
+				if (window.AllWiresIncluded) {
+					m_Alert.ExcludeWireCodes("");
+					return;
+				}
+
+				string inc = window.IncludedWireCodes;
+				string exc = window.ExcludedWireCodes;
+
+				if (inc.Length > exc.Length) {
+					m_Alert.ExcludeWireCodes(exc);
+					return;
+				}
+
+				m_Alert.IncludeWireCodes(inc);
 			}
-
-			string inc = window.IncludedWireCodes;
-			string exc = window.ExcludedWireCodes;
-
-			if (inc.Length > exc.Length) {
-				m_Alert.ExcludeWireCodes(exc);
-				return;
-			}
-
-			m_Alert.IncludeWireCodes(inc);
 		}
 
 		private void m_chkRelevanceOff_CheckedChanged(object sender, EventArgs e) {

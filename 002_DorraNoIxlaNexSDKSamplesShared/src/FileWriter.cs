@@ -40,7 +40,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
         }
 
         /// <summary>
-        /// The path is yyyy-MM-dd/ResourceID hh-mm-ss-fff.txt. WriteAllText replaces any existing
+        /// The path is yyyy-MM-dd/ResourceID HH-mm-ss-fff.txt. WriteAllText replaces any existing
         /// file with the same name.
         /// </summary>
         private void WriteStoryToFile(IHeadline headline)
@@ -50,7 +50,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             {
                 Directory.CreateDirectory(this.m_OutputRoot + path);
             }
-            string str2 = headline.ResourceID + " " + headline.PublishedDateTime.ToString("hh-mm-ss-fff") + ".txt";
+            string str2 = headline.ResourceID + " " + headline.PublishedDateTime.ToString("HH-mm-ss-fff") + ".txt";
             StringBuilder builder = new StringBuilder();
             builder.AppendLine(headline.ResourceID);
             builder.AppendLine();

@@ -344,15 +344,15 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
         public event ReadStoryEventHandler ReadStoryEvent;
 
         /// <summary>
-        /// Every pane is cleared first, so losing the selection leaves nothing from the previous
-        /// row.
+        /// Every pane, and the detached window, is cleared first, so losing the selection leaves
+        /// nothing from the previous row.
         /// </summary>
         private void m_Headlines_SelectionChanged(object sender, EventArgs e)
         {
             this.m_txtMetaData.Text = "";
             this.m_txtSynpsis.Text = "";
             this.m_txtTickers.Text = "";
-            this.m_txtStoryRenderer.Text = "";
+            this.StoryText = "";
             if (this.m_Headlines.SelectedRows.Count != 0)
             {
                 Headline dataBoundItem = this.m_Headlines.SelectedRows[0].DataBoundItem as Headline;
@@ -425,11 +425,13 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
         }
 
         /// <summary>
-        /// Asks again with the new chained setting. The old text stays until StoryText is set.
+        /// Asks again with the new chained setting, unless Custom is chosen with a blank format
+        /// box. The old text stays until StoryText is set.
         /// </summary>
         private void m_chkShowChained_CheckedChanged(object sender, EventArgs e)
         {
-            if (this.m_Headlines.SelectedRows.Count != 0)
+            if (this.m_Headlines.SelectedRows.Count != 0
+                && (!this.m_rdFormatCustom.Checked || !this.m_txtCustomFormat.Text.Trim().Equals("")))
             {
                 Headline dataBoundItem = this.m_Headlines.SelectedRows[0].DataBoundItem as Headline;
                 this.OnReadStory(dataBoundItem.RID(), this.SelectedStoryFormat(), this.m_chkShowChained.Checked);

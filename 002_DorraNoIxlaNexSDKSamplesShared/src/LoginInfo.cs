@@ -2,6 +2,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 	using System;
 	using System.Text;
 	using System.IO;
+	using System.Security.Cryptography;
 	using DorraNo.IxlaNex.API.News;
 
 	public class LoginInfo : ILoginInfo {
@@ -83,12 +84,12 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 				StringBuilder sb = new StringBuilder(200);
 				StringWriter sw = new StringWriter(sb);
 				sw.WriteLine("UserName=" + UserName);
-				sw.WriteLine("Password=" + Password);
+				sw.WriteLine("ProtectedPassword=" + Protect(Password));
 				sw.WriteLine("ServerName=" + ServerHost);
 				sw.WriteLine("ServerPort=" + ServerPort);
 				sw.WriteLine("DirectConnection=" + DirectConnection.ToString());
 				sw.WriteLine("ProxyUserName=" + ProxyUserName);
-				sw.WriteLine("ProxyPassword=" + ProxyPassword);
+				sw.WriteLine("ProtectedProxyPassword=" + Protect(ProxyPassword));
 				sw.WriteLine("ProxyServerName=" + ProxyServerName);
 				sw.WriteLine("ProxyServerPort=" + ProxyServerPort);
 				sw.Flush();
@@ -113,11 +114,25 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 						case "DirectConnection": DirectConnection = bool.Parse(data); break;
 						case "ProxyUserName": ProxyUserName = data; break;
 						case "ProxyPassword": ProxyPassword = data; break;
+						case "ProtectedPassword": Password = Unprotect(data); break;
+						case "ProtectedProxyPassword": ProxyPassword = Unprotect(data); break;
 						case "ProxyServerName": ProxyServerName = data; break;
 						case "ProxyServerPort": ProxyServerPort = data; break;
 					}
 				}
 			} catch (Exception) { /* this data is not crucial so... */ }
+		}
+
+		/// <summary>
+		/// Save keeps the passwords encrypted for the current user, so the file holds no clear
+		/// text; Retrieve reads them back, and still reads a password written in clear.
+		/// </summary>
+		private static string Protect(string text) {
+			return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(text), null, DataProtectionScope.CurrentUser));
+		}
+
+		private static string Unprotect(string data) {
+			return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(data), null, DataProtectionScope.CurrentUser));
 		}
 
 		public ConnectionInfo CxnInfo(string productname, string productversion) {

@@ -141,6 +141,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             m_Search.Dispose();
             m_Search = null;
 
+            m_HLContext.ReadStoryEvent -= OnReadStoryEvent;
             m_StoryRead.Completed -= OnStoryReadCompleted;
             m_StoryRead.Dispose();
             m_StoryRead = null;
@@ -381,40 +382,41 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
 		{
 			// The dialog lists only the wires this account is entitled to. It is seeded with
 			// whichever list the search currently holds, include or exclude.
-			WiresSelectionWnd wnd = new WiresSelectionWnd(m_IxlaNex.AccountInfo.EntitledWires);
-
-            if (m_Search.Include)
-            {
-                wnd.IncludedWireCodes = m_Search.WireCodes;
-            }
-            else
-            {
-                wnd.ExcludedWireCodes = m_Search.WireCodes;
-            }
-
-			if (wnd.ShowDialog() == DialogResult.OK)
+			using (WiresSelectionWnd wnd = new WiresSelectionWnd(m_IxlaNex.AccountInfo.EntitledWires))
 			{
-                if (wnd.AllWiresIncluded)
+                if (m_Search.Include)
                 {
-                    // Excluding an empty list of codes leaves every wire in the search.
-                    m_Search.ExcludeWireCodes("");
+                    wnd.IncludedWireCodes = m_Search.WireCodes;
                 }
                 else
                 {
-                    string include = wnd.IncludedWireCodes;
-                    string exclude = wnd.ExcludedWireCodes;
+                    wnd.ExcludedWireCodes = m_Search.WireCodes;
+                }
 
-                    // The shorter of the include and exclude lists is sent, so the search carries
-                    // the fewest wire codes for the same selection.
-                    if (include.Length > exclude.Length)
+				if (wnd.ShowDialog() == DialogResult.OK)
+				{
+                    if (wnd.AllWiresIncluded)
                     {
-                        m_Search.ExcludeWireCodes(exclude);
+                        // Excluding an empty list of codes leaves every wire in the search.
+                        m_Search.ExcludeWireCodes("");
                     }
                     else
                     {
-                        m_Search.IncludeWireCodes(include);
+                        string include = wnd.IncludedWireCodes;
+                        string exclude = wnd.ExcludedWireCodes;
+
+                        // The shorter of the include and exclude lists is sent, so the search carries
+                        // the fewest wire codes for the same selection.
+                        if (include.Length > exclude.Length)
+                        {
+                            m_Search.ExcludeWireCodes(exclude);
+                        }
+                        else
+                        {
+                            m_Search.IncludeWireCodes(include);
+                        }
                     }
-                }
+				}
 			}
 		}
         #endregion

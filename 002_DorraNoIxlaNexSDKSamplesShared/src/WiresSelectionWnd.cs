@@ -147,9 +147,12 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
                         TreeNode node = (TreeNode)wireInfo.Tag;
                         node.Checked = false;
                         // An unchecked service also unchecks its wire, so the wire no longer reads
-                        // as wholly included. Unchecking a wire code leaves its services checked.
+                        // as wholly included. An unchecked wire unchecks its services, as a click
+                        // on it does.
                         if (node.Parent != null)
                             node.Parent.Checked = false;
+                        foreach (TreeNode serviceNode in node.Nodes)
+                            serviceNode.Checked = false;
                     }
                 }
             }
