@@ -56,6 +56,13 @@ namespace DorraNo.IxlaNex.API.News.Tests
             Assert.Equal("PING", Encoding.UTF8.GetString(Read(server, (int)sent.PayloadLength)));
             Assert.Equal(0, sent.AccountNumber);
 
+            // An empty payload is delivered at once, and reading goes on after it.
+            server.Send(QuipHeader.CreateQuipHeaderBuffer(QuipHeader.BeginBit | QuipHeader.EndBit,
+                (ushort)sent.ChannelID, 0, 0, 0, QuipHeader.QuipPort.NEWS_SERV_UDP_PORT));
+            InboundMessage empty = received.Take();
+            Assert.Equal("", empty.Data);
+            Assert.False(empty.Error);
+
             byte[] payload = Encoding.UTF8.GetBytes("first\nsecond");
             byte[] reply = QuipHeader.CreateQuipHeaderBuffer(QuipHeader.BeginBit | QuipHeader.EndBit | QuipHeader.ErrorBit,
                 (ushort)sent.ChannelID, (uint)payload.Length, 0, 0, QuipHeader.QuipPort.NEWS_SERV_UDP_PORT);

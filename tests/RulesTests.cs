@@ -35,6 +35,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
         [InlineData("R1\t20261213101500\t20261213101600\tDR\t7\tIBM beats\tSyn\tIBM\tIBM:9\tEC")]
         [InlineData("R1\t2026-12-13\t20261213101600\tDR\t7\tIBM beats\tSyn\tIBM\tIBM:9\tEC\tEC:5")]
         [InlineData("R1\t20261213101500\t20261213101600\tDR\tx\tIBM beats\tSyn\tIBM\tIBM:9\tEC\tEC:5")]
+        [InlineData("R1\t20261313101500\t20261213101600\tDR\t7\tIBM beats\tSyn\tIBM\tIBM:9\tEC\tEC:5")]
         public void MalformedHeadlineLineIsRefused(string line)
         {
             Assert.Null(Headline.Parse(line, Wires(), new EventLogger(0)));

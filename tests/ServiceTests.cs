@@ -104,6 +104,84 @@ namespace DorraNo.IxlaNex.API.News.Tests
             }
         }
 
+        /// <summary>
+        /// Calls made while another is pending, or on a deleted alert, are refused to their own
+        /// caller, and the pending call still completes to its own.
+        /// </summary>
+        [Fact]
+        public void RefusedAlertCallsTellTheirCallerAndLeaveThePendingOneItsCallback()
+        {
+            using (StandIn server = new StandIn())
+            {
+                IxlaNexSession session = server.Connect();
+                List<IAlert> alerts;
+                IAlert alert = RetrievedAlertMgr(session, out alerts).CreateAlertObject("Twice");
+                BlockingQueue<AlertEventArgs> ready = new BlockingQueue<AlertEventArgs>();
+                alert.AlertReady += (s, e) => ready.Add(e);
+                BlockingQueue<AlertStateChangedEventArgs> states = new BlockingQueue<AlertStateChangedEventArgs>();
+                alert.StateChanged += (s, e) => states.Add(e);
+
+                BlockingQueue<UpdateCompletedEventArgs> update = new BlockingQueue<UpdateCompletedEventArgs>();
+                BlockingQueue<UpdateCompletedEventArgs> refusedUpdate = new BlockingQueue<UpdateCompletedEventArgs>();
+                alert.UpdateAsync(null, (s, e) => update.Add(e));
+                alert.UpdateAsync(null, (s, e) => refusedUpdate.Add(e));
+                Assert.IsType<BusyException>(refusedUpdate.Take().Error);
+                Assert.Null(update.Take().Error);
+
+                alert.UpdateAsync(null, (s, e) => update.Add(e));
+                alert.StartStreamingAsync(null);
+                Assert.IsType<BusyException>(ready.Take().Error);
+                Assert.Null(update.Take().Error);
+
+                // The profile is on the server and unchanged, so it streams at once.
+                alert.StartStreamingAsync(null);
+                Assert.Equal(AlertState.Streaming, states.Take().NewState);
+                alert.StopStreaming();
+
+                BlockingQueue<DeleteCompletedEventArgs> delete = new BlockingQueue<DeleteCompletedEventArgs>();
+                BlockingQueue<DeleteCompletedEventArgs> refusedDelete = new BlockingQueue<DeleteCompletedEventArgs>();
+                alert.DeleteAsync(null, (s, e) => delete.Add(e));
+                alert.DeleteAsync(null, (s, e) => refusedDelete.Add(e));
+                Assert.IsType<BusyException>(refusedDelete.Take().Error);
+                Assert.Null(delete.Take().Error);
+
+                alert.StartStreamingAsync(null);
+                Assert.IsType<ObjectDisposedException>(ready.Take().Error);
+                session.Stop();
+            }
+        }
+
+        /// <summary>
+        /// A server of the test's own gives a retrieval reply the library cannot read.
+        /// </summary>
+        [Fact]
+        public void RetrievalRefusesASecondCallWhileBusyAndAsksAgainAfterAnUnreadableReply()
+        {
+            System.Collections.Concurrent.ConcurrentQueue<string> replies = new System.Collections.Concurrent.ConcurrentQueue<string>(
+                new[] { "MAX=five", "MAX=5\n&1 IBM !1| 0 0 \"kept\" A" });
+            string reply;
+            using (FakeServer fake = new FakeServer(t => t == "!1024" && replies.TryDequeue(out reply) ? reply : null))
+            {
+                BlockingQueue<ConnectionStatusChangedEventArgs> status;
+                IxlaNexSession session = StandIn.Open(fake.Cxn(), out status);
+                Assert.Null(status.Take().Error);
+                IAlertMgr mgr = session.GetAlertMgr();
+                BlockingQueue<AlertMgrRetrievalCompletedEventArgs> first = new BlockingQueue<AlertMgrRetrievalCompletedEventArgs>();
+                BlockingQueue<AlertMgrRetrievalCompletedEventArgs> second = new BlockingQueue<AlertMgrRetrievalCompletedEventArgs>();
+
+                mgr.RetrieveAsync(null, (s, e) => first.Add(e));
+                mgr.RetrieveAsync(null, (s, e) => second.Add(e));
+                Assert.IsType<BusyException>(second.Take().Error);
+                Assert.IsType<FormatException>(first.Take().Error);
+
+                mgr.RetrieveAsync(null, (s, e) => first.Add(e));
+                AlertMgrRetrievalCompletedEventArgs again = first.Take();
+                Assert.Null(again.Error);
+                Assert.Equal("kept", Assert.Single(again.Alerts).UID);
+                session.Stop();
+            }
+        }
+
         [Fact]
         public void SearchPagesThroughASinceWindowNewestFirst()
         {

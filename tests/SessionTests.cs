@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -50,7 +53,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
             using (StandIn server = new StandIn())
             {
                 BlockingQueue<ConnectionStatusChangedEventArgs> status;
-                IxlaNexSession session = server.Open(server.Cxn(user, password), out status);
+                IxlaNexSession session = StandIn.Open(server.Cxn(user, password), out status);
 
                 ConnectionStatusChangedEventArgs e = status.Take();
                 Assert.IsType<StoppedException>(e.Error);
@@ -66,7 +69,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
             using (StandIn server = new StandIn())
             {
                 BlockingQueue<ConnectionStatusChangedEventArgs> first;
-                server.Open(server.Cxn("demo", "demo123"), out first);
+                StandIn.Open(server.Cxn("demo", "demo123"), out first);
                 Assert.Null(first.Take().Error);
 
                 IxlaNexSession second = server.Connect();
@@ -77,6 +80,85 @@ namespace DorraNo.IxlaNex.API.News.Tests
                 Assert.NotNull(second.AccountInfo);
                 second.Stop();
             }
+        }
+
+        /// <summary>
+        /// A server of the test's own ends the session with a text that is not a refusal.
+        /// </summary>
+        [Fact]
+        public void ASessionErrorThatIsNoRefusalIsAConnectionErrorWithARetry()
+        {
+            using (FakeServer fake = new FakeServer(t => null))
+            {
+                BlockingQueue<ConnectionStatusChangedEventArgs> status;
+                IxlaNexSession session = StandIn.Open(fake.Cxn(), out status);
+                Assert.Null(status.Take().Error);
+
+                fake.Send(fake.LoginChannel, "Service restarting.", true);
+                ConnectionStatusChangedEventArgs e = status.Take();
+                Assert.Equal(typeof(ConnectionException), e.Error.GetType());
+                Assert.Equal("Service restarting.", e.Error.Message);
+                Assert.False(e.CancelRetry);
+                Assert.True(e.NextRetry > 0);
+                session.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The proxy connector against a proxy of the test's own, which answers in the way the test
+        /// sets: a tunnel whose server speaks first, a plain tunnel, or silence.
+        /// </summary>
+        [Fact]
+        public void ProxyConnectorKeepsTheServersFirstBytesConnectsAgainAfterACancelAndEndsASilentWait()
+        {
+            TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            string[] way = { "HTTP/1.0 200 Connection established\r\n\r\nHELLO" };
+            List<Socket> accepted = new List<Socket>();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        Socket s = proxy.AcceptSocket();
+                        accepted.Add(s);
+                        string request = "";
+                        byte[] b = new byte[1];
+                        while (!request.EndsWith("\r\n\r\n") && s.Receive(b) == 1) { request += (char)b[0]; }
+                        if (request.EndsWith("\r\n\r\n") && way[0] != null) { s.Send(Encoding.ASCII.GetBytes(way[0])); }
+                    }
+                }
+                catch (SocketException)
+                {
+                    // The test has stopped the proxy.
+                }
+            }) { IsBackground = true }.Start();
+            ConnectionInfo cxn = new ConnectionInfo("127.0.0.1", "7800", "demo", "demo123", "", "Tests", "1.0",
+                "127.0.0.1", ((IPEndPoint)proxy.LocalEndpoint).Port.ToString(), "", "", ConnectionMethod.HttpProxy, "");
+            HttpProxyConnector connector = new HttpProxyConnector(cxn, new EventLogger(0));
+            BlockingQueue<NetworkConnectorCompletionEventArgs> done = new BlockingQueue<NetworkConnectorCompletionEventArgs>();
+            connector.Completed += (s, e) => done.Add(e);
+
+            connector.ConnectAsyn(null);
+            NetworkConnectorCompletionEventArgs tunnel = done.Take();
+            Assert.Equal(NetworkConnectionStatus.Connected, tunnel.Status);
+            byte[] hello = new byte[5];
+            tunnel.Connector.ReceiveTimeout = 5000;
+            Assert.Equal(5, tunnel.Connector.Receive(hello));
+            Assert.Equal("HELLO", Encoding.ASCII.GetString(hello));
+
+            way[0] = "HTTP/1.0 200 Connection established\r\n\r\n";
+            connector.Cancel();
+            connector.ConnectAsyn(null);
+            Assert.Equal(NetworkConnectionStatus.Canceled, done.Take().Status);
+            Assert.Equal(NetworkConnectionStatus.Connected, done.Take().Status);
+
+            way[0] = null;
+            connector.ConnectAsyn(null);
+            Assert.Equal(NetworkConnectionStatus.Error, done.Take(40000).Status);
+            proxy.Stop();
+            accepted.ForEach(s => s.Close());
         }
 
         private static Process StartProxy(int proxyPort, int serverPort)
@@ -105,7 +187,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
                     ConnectionInfo cxn = new ConnectionInfo("127.0.0.1", server.Port.ToString(), "demo", "demo123", "",
                         "Tests", "1.0", "127.0.0.1", proxyPort.ToString(), "", "", ConnectionMethod.HttpProxy, "");
                     BlockingQueue<ConnectionStatusChangedEventArgs> status;
-                    IxlaNexSession session = server.Open(cxn, out status);
+                    IxlaNexSession session = StandIn.Open(cxn, out status);
                     Assert.Null(status.Take().Error);
 
                     List<IAlert> alerts;

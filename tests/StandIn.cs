@@ -91,7 +91,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
         /// <summary>
         /// Starts a session and returns it with the queue of its connection status changes.
         /// </summary>
-        public IxlaNexSession Open(ConnectionInfo cxn, out BlockingQueue<ConnectionStatusChangedEventArgs> status, IEventListener listener = null)
+        public static IxlaNexSession Open(ConnectionInfo cxn, out BlockingQueue<ConnectionStatusChangedEventArgs> status, IEventListener listener = null)
         {
             IxlaNexSession session = listener != null ? new IxlaNexSession(cxn, listener)
                 : new IxlaNexSession(cxn, Path.Combine(Path.GetTempPath(), "ixlanex-test-logs"));

@@ -821,11 +821,14 @@ namespace DorraNo.IxlaNex.API.News
                     e = new NotLoggedInException();
                 }
 
+                EventHandler<DeleteCompletedEventArgs> pending = m_DeleteCompletedCallBack;
                 m_DeleteCompletedCallBack = callback;
 
                 if (null != e)
                 {
                     OnDeleteCompleted(new DeleteCompletedEventArgs(e, this.UID, userToken));
+                    // A refused call leaves the pending delete's callback in place.
+                    m_DeleteCompletedCallBack = pending;
                     return;
                 }
 
@@ -935,11 +938,14 @@ namespace DorraNo.IxlaNex.API.News
                     e = new NotLoggedInException();
                 }
 
+                EventHandler<UpdateCompletedEventArgs> pending = m_UpdateCompletedCallBack;
                 m_UpdateCompletedCallBack = callback;
 
                 if (null != e)
                 {
                     OnUpdateCompleted(new UpdateCompletedEventArgs(e, this.UID, userToken));
+                    // A refused call leaves the pending update's callback in place.
+                    m_UpdateCompletedCallBack = pending;
                     return;
                 }
 
@@ -1024,11 +1030,14 @@ namespace DorraNo.IxlaNex.API.News
                     e = new NotLoggedInException();
                 }
 
+                EventHandler<SuspendCompletedEventArgs> pending = m_SuspendCompletedCallBack;
                 m_SuspendCompletedCallBack = callback;
 
                 if (null != e)
                 {
                     OnSuspendCompleted(new SuspendCompletedEventArgs(e, this.UID, userToken));
+                    // A refused call leaves the pending suspend's callback in place.
+                    m_SuspendCompletedCallBack = pending;
                     return;
                 }
 
@@ -1091,17 +1100,25 @@ namespace DorraNo.IxlaNex.API.News
         {
             m_TaskQueue.Post(new System.Threading.WaitCallback(delegate(object s)
             {
+                Exception refusal = null;
                 if (this.m_Disposed)
                 {
-                    new ObjectDisposedException(this.ToString());
+                    refusal = new ObjectDisposedException(this.ToString());
                 }
                 else if (TransactionState.None != this.TransactState)
                 {
-                    new BusyException(this.TransactState.ToString() + " operation in progress.");
+                    refusal = new BusyException(this.TransactState.ToString() + " operation in progress.");
                 }
                 else if (!m_AcctNumber.IsAccountNumberValid())
                 {
-                    new NotLoggedInException();
+                    refusal = new NotLoggedInException();
+                }
+
+                // A refused start reaches listeners through AlertReady, as an update error does.
+                if (null != refusal)
+                {
+                    OnAlertReady(new AlertEventArgs(new List<IHeadline>(), refusal, this.UID, userToken));
+                    return;
                 }
 
                 m_AlertUserToken = userToken;
@@ -1146,7 +1163,7 @@ namespace DorraNo.IxlaNex.API.News
                     return;
                 }
 
-                m_State = AlertState.Streaming;
+                State = AlertState.Streaming;
 
                 string command = BuildStartStreamingCommand();
                 AlertControlMessage alert = new AlertControlMessage(m_AcctNumber, command);

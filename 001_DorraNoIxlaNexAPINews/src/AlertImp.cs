@@ -41,6 +41,11 @@ namespace DorraNo.IxlaNex.API.News
 
         private IMessageContext m_RetrieveTask;
         /// <summary>
+        /// Set from the moment a retrieval asks for its context until its reply or error, so a
+        /// second call in that time is refused as busy.
+        /// </summary>
+        private bool m_Retrieving;
+        /// <summary>
         /// This is set once the server list has been parsed. Later RetrieveAsync calls answer from
         /// the local list without going to the server.
         /// </summary>
@@ -129,6 +134,11 @@ namespace DorraNo.IxlaNex.API.News
             {
                 if (e.Started)
                 {
+                    // A timer still running, such as Startup's, is replaced rather than doubled.
+                    if (m_ProfilesDrainTimer != null)
+                    {
+                        m_ProfilesDrainTimer.Dispose();
+                    }
                     m_ProfilesDrainTimer = new System.Threading.Timer(this.OnProfilesDrainTimer, null, 0, 60000);   // Every 1 minute
                     return;
                 }
@@ -573,8 +583,9 @@ namespace DorraNo.IxlaNex.API.News
             {
                 this.m_Logger.LogVerbose(ModuleLogID.AlertsMgr, "Alerts retrieving.");
 
-                // Only the most recent callback is kept. Any earlier callback that has not run yet
-                // is replaced here.
+                // This call's callback is kept for its completion. A call refused as busy puts the
+                // pending retrieval's callback back.
+                EventHandler<AlertMgrRetrievalCompletedEventArgs> pending = this.m_CompletedCallBack;
                 this.m_CompletedCallBack = callback;
                 /* call the callback as long as we already retrieved. 
                  * This check is put in the Task queue in order to ensure the atomicity of m_Retrieved and m_AlertObjects.
@@ -588,10 +599,11 @@ namespace DorraNo.IxlaNex.API.News
                 }
                 // A retrieval that is still in progress is rejected with BusyException, reported
                 // through the completion path rather than thrown.
-                if (null != this.m_RetrieveTask)
+                if (m_Retrieving)
                 {   /*  Another retrieve operation is in progress, throw an error */
                     Exception ex = new BusyException("Retrieval is already in progress.");
                     this.OnRetrieveCompleted(new AlertMgrRetrievalCompletedEventArgs(ex, null, 0, userToken));
+                    this.m_CompletedCallBack = pending;
                     return;
                 }
                 if (!m_AcctNumber.IsAccountNumberValid())
@@ -600,6 +612,7 @@ namespace DorraNo.IxlaNex.API.News
                     OnRetrieveCompleted(new AlertMgrRetrievalCompletedEventArgs(ex, null, 0, userToken));
                     return;
                 }
+                m_Retrieving = true;
                 m_MsgMgr.CreateMessageContextAsync((CreateMessageContextEventArgs x) =>
                 {
                     // The context callback arrives off the queue, so its handling is posted back
@@ -616,6 +629,7 @@ namespace DorraNo.IxlaNex.API.News
                             this.m_RetrieveTask.SendMessage(Msg);
                             return;
                         }
+                        m_Retrieving = false;
                         this.OnRetrieveCompleted(new AlertMgrRetrievalCompletedEventArgs(x.Error, null, 0, userToken));
                     });
                 });
@@ -676,6 +690,7 @@ namespace DorraNo.IxlaNex.API.News
                 this.m_RetrieveTask.Close();
                 this.m_RetrieveTask.Tag = null;
                 this.m_RetrieveTask = null;
+                m_Retrieving = false;
 
                 if (e.Error)
                 {
@@ -684,12 +699,19 @@ namespace DorraNo.IxlaNex.API.News
                     return;
                 }
 
-                // The flag is set before parsing. If parsing throws, later calls are still treated
-                // as retrieved.
+                // A reply that cannot be parsed completes the call with the error, and the flag
+                // stays clear so that a later call asks the server again.
+                try
+                {
+                    /* Parse the alert objects received */
+                    this.ProcessAlertObjectsResponse(e.Data);
+                }
+                catch (Exception ex)
+                {
+                    this.OnRetrieveCompleted(new AlertMgrRetrievalCompletedEventArgs(ex, new List<IAlert>(), 0, m_UserToken));
+                    return;
+                }
                 m_Retrieved = true;
-
-                /* Parse the alert objects received */
-                this.ProcessAlertObjectsResponse(e.Data);
 
                 /* Fire event */
                 List<IAlert> AlertList = this.m_AlertObjects.ConvertAll(delegate(Alert a) { return a as IAlert; });

@@ -27,13 +27,21 @@ namespace DorraNo.IxlaNex.API.News
                     return false;
                 }
             }
-            dt = new DateTime(
-                int.Parse(s.Substring(0, 4)),  // yyyy
-                int.Parse(s.Substring(4, 2)),  // MM
-                int.Parse(s.Substring(6, 2)),  // dd
-                int.Parse(s.Substring(8, 2)),  // HH
-                int.Parse(s.Substring(10, 2)), // mm
-                0);
+            try
+            {
+                dt = new DateTime(
+                    int.Parse(s.Substring(0, 4)),  // yyyy
+                    int.Parse(s.Substring(4, 2)),  // MM
+                    int.Parse(s.Substring(6, 2)),  // dd
+                    int.Parse(s.Substring(8, 2)),  // HH
+                    int.Parse(s.Substring(10, 2)), // mm
+                    0);
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                // A month, day, hour or minute out of range is no date.
+                return false;
+            }
             return true;
         }
     }

@@ -91,15 +91,16 @@ namespace DorraNo.IxlaNex.API.News
 
 		private void OnCompleted(NetworkConnectorCompletionEventArgs e)
 		{
+			// The connection object makes this decision whether it is still operational and 
+			// will release it accordingly. It is made now, on the task that completes, so a
+			// ConnectAsyn posted meanwhile keeps its new socket.
+			if (e.Status != NetworkConnectionStatus.Connected)
+			{
+				m_Socket = null;
+			}
+
 			m_TaskQueue.Post((s) =>
 			{
-				// The connection object makes this decision whether it is still operational and 
-				// will release it accordingly.
-				if (e.Status != NetworkConnectionStatus.Connected)
-				{
-					m_Socket = null;
-				}
-
 				if (Completed != null)
 				{
 					Completed(this, e);

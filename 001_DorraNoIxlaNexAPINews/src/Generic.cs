@@ -633,7 +633,7 @@ namespace DorraNo.IxlaNex.API.News
 				ConnectionException err;
 				if (shouldStop)
 				{
-					err = new StoppedException(e.Data);
+					err = new StoppedException(errmsg);
 				}
 				else
 				{
@@ -642,7 +642,7 @@ namespace DorraNo.IxlaNex.API.News
 
 				bool cancelRetry = shouldStop;
 
-				OnConnectionChanged(new StoppedException(e.Data), cancelRetry, delegate(object sender1, ConnectionStatusChangedEventArgs answer)
+				OnConnectionChanged(err, cancelRetry, delegate(object sender1, ConnectionStatusChangedEventArgs answer)
 				{
 					if (shouldStop)
 					{

@@ -91,17 +91,18 @@ namespace DorraNo.IxlaNex.API.News
 
 		private void OnCompleted(NetworkConnectorCompletionEventArgs e)
 		{
+			// The connection object makes this decision whether it is still operational and 
+			// will release it accordingly. It is made now, on the task that completes, so a
+			// ConnectAsyn posted meanwhile keeps its new socket.
+			if (e.Status != NetworkConnectionStatus.Connected)
+			{
+				m_Socket = null;
+			}
+
 			// Completion is posted rather than raised inline, so handlers run after the current
 			// task finishes and in queue order.
 			m_TaskQueue.Post((s) =>
 			{
-				// The connection object makes this decision whether it is still operational and 
-				// will release it accordingly.
-				if (e.Status != NetworkConnectionStatus.Connected)
-				{
-					m_Socket = null;
-				}
-
 				if (Completed != null)
 				{
 					Completed(this, e);
@@ -214,10 +215,11 @@ namespace DorraNo.IxlaNex.API.News
 				// false leaves the socket open when the stream goes away; the socket is still
 				// passed on to the caller on success.
 				NetworkStream stream = new NetworkStream(m_Socket, false);
-				StreamReader reader = new StreamReader(stream);
-				// ReadLine blocks until the proxy answers or the connection fails; an empty or
-				// null line means the proxy closed or sent nothing.
-				string line = reader.ReadLine();		// first line from proxy response
+				// The read blocks until the proxy answers, the connection fails or the session's
+				// connect time (30 s) passes; an empty or null line means the proxy closed or sent
+				// nothing.
+				m_Socket.ReceiveTimeout = 30000;
+				string line = ReadProxyLine(stream);		// first line from proxy response
 
 				m_Logger.LogInfo(ModuleLogID.NetworkConnector, "Proxy response:" + line);
 
@@ -271,7 +273,7 @@ namespace DorraNo.IxlaNex.API.News
 				{
 					// A null line ends the loop too, so a proxy that closes mid-headers still
 					// yields a Connected event here.
-					line = reader.ReadLine();
+					line = ReadProxyLine(stream);
 				} while (!string.IsNullOrEmpty(line));
 
 				m_Logger.LogInfo(ModuleLogID.NetworkConnector, string.Format("Conencted to [{0}:{1}] through [{2}:{3}].", m_CxnInfo.ServerName, m_CxnInfo.ServerPort, remoteEndPoint.Address, remoteEndPoint.Port));
@@ -286,6 +288,25 @@ namespace DorraNo.IxlaNex.API.News
 			}
 		}
 
+
+		/// <summary>
+		/// One line of the proxy's reply without its CR LF, or null at the end of the stream. It is
+		/// read a byte at a time, so whatever the server sends right after the reply stays in the
+		/// socket for the caller.
+		/// </summary>
+		private static string ReadProxyLine(Stream stream)
+		{
+			StringBuilder line = new StringBuilder();
+			int b;
+			while ((b = stream.ReadByte()) != -1 && b != '\n')
+			{
+				if (b != '\r')
+				{
+					line.Append((char)b);
+				}
+			}
+			return (b == -1 && line.Length == 0) ? null : line.ToString();
+		}
 
 		void OnConnectCompleted(IAsyncResult ar)
 		{

@@ -620,6 +620,14 @@ namespace DorraNo.IxlaNex.API.News
                         int payloadLength = (int)m_QuipHeader.PayloadLength;
                         // A payload larger than the buffer is completed by the growth path above.
                         int firstReadLen = Math.Min(payloadLength, m_RxBuffer.Length);
+                        if (payloadLength == 0)
+                        {
+                            // An empty payload has no bytes to wait for: it is delivered now and
+                            // the next header is read, as after any other payload.
+                            ProcessRxQuipMessage(m_QuipHeader, "");
+                            m_QuipHeader = null;
+                            firstReadLen = QuipHeader.HeaderLength;
+                        }
                         // We have read the head, now read the payload
                         m_Logger.LogVerbose(ModuleLogID.MessageMgr,
                             "Async receive on socket: " + ((int)m_NetworkSocket.Handle).ToString());
