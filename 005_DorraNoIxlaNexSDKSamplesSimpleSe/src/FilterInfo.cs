@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 
 namespace DorraNo.IxlaNex.SDK.Samples.SimpleSearchConsole
 {
@@ -129,17 +130,17 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleSearchConsole
                     {
                         if (aLine.StartsWith("FilterString="))
                         {
-                            string[] filterStringSplit = aLine.Split(new char[] { '=' });
-                            // Only the text between the first and second "=" is kept, so a filter
-                            // that contains "=" is cut short there.
+                            string[] filterStringSplit = aLine.Split(new char[] { '=' }, 2);
+                            // Everything after the first "=" is the filter, "=" signs included.
                             FilterString = filterStringSplit[1].Trim();
                         }
                         else if (aLine.StartsWith("DateRange="))
                         {
                             string[] dateRangeSplit = aLine.Split(new char[] { '=' });
-                            // Splitting on ':' and ';' also splits times, so "Before:2020-01-01
-                            // 10:30" keeps only "2020-01-01 10" as the date part.
-                            string[] timeRangeSplit = dateRangeSplit[1].Split(new char[] { ':', ';' });
+                            // Each ';' part is split at its first ':' only, so a time keeps its
+                            // colons: "From:2020-01-01 10:30;To:2020-01-02" gives From,
+                            // 2020-01-01 10:30, To and 2020-01-02.
+                            string[] timeRangeSplit = dateRangeSplit[1].Split(';').SelectMany(part => part.Split(new char[] { ':' }, 2)).ToArray();
 
                             if (timeRangeSplit[0] == "Before")
                             {

@@ -105,8 +105,10 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleTabs
 			NDPowerUI.IStartable Startee = sender as NDPowerUI.IStartable;
 			Startee.Shutdown(true);
 			// The sender sits directly inside the TabPage it was added to, so its Parent is the
-			// tab to remove.
-			m_tabPages.TabPages.Remove((sender as Control).Parent as TabPage);
+			// tab to remove; the removed tab and its page are disposed.
+			TabPage closed = (sender as Control).Parent as TabPage;
+			m_tabPages.TabPages.Remove(closed);
+			closed.Dispose();
 		}
 
 		private void m_btnCxnStatus_MouseEnter(object sender, EventArgs e)
