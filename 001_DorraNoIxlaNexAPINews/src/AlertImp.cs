@@ -117,6 +117,7 @@ namespace DorraNo.IxlaNex.API.News
                             if (x.Error == null)
                             {
                                 x.MessageCxt.SendMessage(stopDrainsMessage);
+                                x.MessageCxt.Close();
                             }
                         });
                     });
@@ -594,7 +595,7 @@ namespace DorraNo.IxlaNex.API.News
                 if (m_Retrieved)
                 {
                     List<IAlert> AlertList = m_AlertObjects.ConvertAll(delegate(Alert a) { return a as IAlert; });
-                    this.OnRetrieveCompleted(new AlertMgrRetrievalCompletedEventArgs(null, AlertList, AlertList.Count, userToken));
+                    this.OnRetrieveCompleted(new AlertMgrRetrievalCompletedEventArgs(null, AlertList, this.m_AlertIDMgr.TotalAllowed, userToken));
                     return;
                 }
                 // A retrieval that is still in progress is rejected with BusyException, reported
@@ -715,8 +716,7 @@ namespace DorraNo.IxlaNex.API.News
 
                 /* Fire event */
                 List<IAlert> AlertList = this.m_AlertObjects.ConvertAll(delegate(Alert a) { return a as IAlert; });
-                // The count reported here is the quota (TotalAllowed), while the early-return path
-                // reports the list length instead.
+                // The count reported here, as on the early-return path, is the quota (TotalAllowed).
                 OnRetrieveCompleted(new AlertMgrRetrievalCompletedEventArgs(null, AlertList, this.m_AlertIDMgr.TotalAllowed, m_UserToken));
             });
         }

@@ -98,8 +98,8 @@ namespace DorraNo.IxlaNex.API.News
 		/// </summary>
 		public bool AnyAvailable
 		{
-			// Nonzero rather than positive: a negative TotalAvailable also yields true.
-			get { return (TotalAllowed != 0) && (0 != TotalAvailable); }
+			// Positive, so more alerts in use than allowed reads as none available.
+			get { return (TotalAllowed != 0) && (0 < TotalAvailable); }
 		}
 		#endregion
 	}

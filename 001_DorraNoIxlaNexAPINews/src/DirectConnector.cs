@@ -148,6 +148,7 @@ namespace DorraNo.IxlaNex.API.News
 					m_Logger.LogError(ModuleLogID.Error, info);
 					m_Logger.LogInfo(ModuleLogID.NetworkConnector, info); 
 
+					m_Socket.Close();
 					m_Socket = null;
 
 					OnCompleted(new NetworkConnectorCompletionEventArgs(NetworkConnectionStatus.Error, info, null, m_UserToken));

@@ -192,6 +192,10 @@ namespace DorraNo.IxlaNex.API.News
 					m_Logger.LogError(ModuleLogID.Error, info);
 					m_Logger.LogInfo(ModuleLogID.NetworkConnector, info);
 
+					if (m_Socket != null)
+					{
+						m_Socket.Close();
+					}
 					m_Socket = null;
 
 					OnCompleted(new NetworkConnectorCompletionEventArgs(NetworkConnectionStatus.Error, info, null, m_UserToken));
@@ -230,6 +234,7 @@ namespace DorraNo.IxlaNex.API.News
 					m_Logger.LogError(ModuleLogID.Error, info); 
 					m_Logger.LogInfo(ModuleLogID.NetworkConnector, info); 
 
+					m_Socket.Close();
 					m_Socket = null;
 
 					OnCompleted(new NetworkConnectorCompletionEventArgs(NetworkConnectionStatus.Error, "Proxy tunnelling responded with no answer.", null, m_UserToken));
@@ -246,6 +251,7 @@ namespace DorraNo.IxlaNex.API.News
 					m_Logger.LogError(ModuleLogID.Error, info);
 					m_Logger.LogInfo(ModuleLogID.NetworkConnector, info); 
 
+					m_Socket.Close();
 					m_Socket = null;
 
 					OnCompleted(new NetworkConnectorCompletionEventArgs(NetworkConnectionStatus.Error, "Proxy tunnelling requires authentication.", null, m_UserToken));
@@ -261,6 +267,7 @@ namespace DorraNo.IxlaNex.API.News
 					m_Logger.LogError(ModuleLogID.Error, info);
 					m_Logger.LogInfo(ModuleLogID.NetworkConnector, info);
 
+					m_Socket.Close();
 					m_Socket = null;
 
 					OnCompleted(new NetworkConnectorCompletionEventArgs(NetworkConnectionStatus.Error, info, null, m_UserToken));
@@ -282,6 +289,7 @@ namespace DorraNo.IxlaNex.API.News
 			}
 			catch (Exception)
 			{
+				m_Socket.Close();
 				m_Socket = null;
 
 				OnCompleted(new NetworkConnectorCompletionEventArgs(NetworkConnectionStatus.Error, string.Format("Failed to connect to [{0}:{1}] through [{2}:{3}].", m_CxnInfo.ServerName, m_CxnInfo.ServerPort, m_CxnInfo.ProxyServerName, m_CxnInfo.ProxyServerPort), null, m_UserToken));
@@ -369,6 +377,7 @@ namespace DorraNo.IxlaNex.API.News
 					m_Logger.LogError(ModuleLogID.Error, info);
 					m_Logger.LogInfo(ModuleLogID.NetworkConnector, info); 
 
+					m_Socket.Close();
 					m_Socket = null;
 
 					OnCompleted(new NetworkConnectorCompletionEventArgs(NetworkConnectionStatus.Error, info, null, m_UserToken));

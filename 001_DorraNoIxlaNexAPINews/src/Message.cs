@@ -315,6 +315,7 @@ namespace DorraNo.IxlaNex.API.News
                 }
             });
             ready.WaitOne();
+            ready.Close();
             if (exception != null)
             {
                 throw exception;
