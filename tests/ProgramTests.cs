@@ -98,7 +98,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
         {
             using (StandIn server = new StandIn())
             {
-                string exe = Exe("007_DorraNoIxlaNexSDKSamplesSimpleWi", "SimpleWireSourcesDisplayConsole.exe");
+                string exe = Exe("DorraNo.IxlaNex.SDK.Samples.SimpleWireSourcesDisplayConsole", "SimpleWireSourcesDisplayConsole.exe");
                 string output = RunToEnd(exe, Folder(server.Port, "demo123", null));
                 Assert.Contains("1) Dow Jones News - Dow Jones - News - DJ\n" +
                     "\t1) Dow Jones Newswires - Dow Jones - Newswires - DN\n" +
@@ -127,7 +127,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
                 while (!server.Output.Take().Contains("PG70")) { }
                 string dir = Folder(server.Port, "demo123", "// only the published stories\nFilterString=Paging\nDateRange=PreviousXHours:1\n");
 
-                string output = RunToEnd(Exe("005_DorraNoIxlaNexSDKSamplesSimpleSe", "SimpleSearchConsole.exe"), dir);
+                string output = RunToEnd(Exe("DorraNo.IxlaNex.SDK.Samples.SimpleSearchConsole", "SimpleSearchConsole.exe"), dir);
 
                 Assert.StartsWith("Published            Code  Headline\n" + new string('-', 79) + "\n", output);
                 List<string> lines = output.Split('\n').Where(l => l.Contains("  DJNW  Paging story ")).ToList();
@@ -148,7 +148,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
             {
                 StoreAlert(server, "*");
                 string dir = Folder(server.Port, "demo123", "// the file's filter replaces the stored *\nFilterString=IBM\n");
-                string exe = Exe("003_DorraNoIxlaNexSDKSamplesSimpleAl", "SimpleAlertConsole.exe");
+                string exe = Exe("DorraNo.IxlaNex.SDK.Samples.SimpleAlertConsole", "SimpleAlertConsole.exe");
                 // 003 polls Console.KeyAvailable, which needs a terminal: script gives it a pty.
                 using (Process p = Start("script", "-qfec \"mono '" + exe + "'\" /dev/null", dir))
                 {
