@@ -149,9 +149,8 @@ namespace DorraNo.IxlaNex.API.News
         {
             lock (this.m_SyncLock)
             {
-                // -1 is the invalid marker, the same value as InvalidAccountNumb, and
-                // IsAccountNumberValid tests against it.
-                m_AcctNumb = -1;
+                // IsAccountNumberValid tests against this invalid marker.
+                m_AcctNumb = InvalidAccountNumb;
             }
         }
 
@@ -163,7 +162,7 @@ namespace DorraNo.IxlaNex.API.News
             lock (this.m_SyncLock)
             {
                 acct = m_AcctNumb;
-                operationResult = (-1 != m_AcctNumb);
+                operationResult = (InvalidAccountNumb != m_AcctNumb);
             }
             return operationResult;
         }
@@ -173,7 +172,7 @@ namespace DorraNo.IxlaNex.API.News
             bool operationResult;
             lock (this.m_SyncLock)
             {
-                operationResult = (-1 != m_AcctNumb);
+                operationResult = (InvalidAccountNumb != m_AcctNumb);
             }
             return operationResult;
         }

@@ -42,7 +42,7 @@ namespace DorraNo.IxlaNex.API.News
 
 
         MetaDataType m_MetaData = MetaDataType.TickersAndCodes;
-        uint m_IntersetLevel = 1;
+        uint m_InterestLevel = 1;
         string m_FilterString = "*";
         int m_Relevance = -1;
         string m_UID = Guid.NewGuid().ToString();
@@ -52,7 +52,7 @@ namespace DorraNo.IxlaNex.API.News
 
         object m_UserToken;
 
-        TransactionState m_LastTransaction;
+        TransactionState m_TransactState;
         public event EventHandler<TransactionStateChangedEventArgs> TransactStateChanged;
         
         public event EventHandler<DeleteCompletedEventArgs> DeleteCompleted;
@@ -65,7 +65,7 @@ namespace DorraNo.IxlaNex.API.News
         public event EventHandler<SuspendCompletedEventArgs> SuspendCompleted;
         EventHandler<SuspendCompletedEventArgs> m_SuspendCompletedCallBack;
         object m_AlertUserToken;
-        bool m_bStartStreamingInitState;
+        bool m_StartStreamingPending;
 
         public event EventHandler<AlertEventArgs> AlertReady;
 
@@ -553,7 +553,7 @@ namespace DorraNo.IxlaNex.API.News
         {
             get
             {
-                return m_IntersetLevel;
+                return m_InterestLevel;
             }
             set
             {
@@ -562,9 +562,9 @@ namespace DorraNo.IxlaNex.API.News
                     throw new PropertyReadOnlyException(ToString());
                 }
 
-                if (value != m_IntersetLevel)
+                if (value != m_InterestLevel)
                 {
-                    m_IntersetLevel = value;
+                    m_InterestLevel = value;
                     PropertyDirty = true;
                 }
             }
@@ -768,18 +768,18 @@ namespace DorraNo.IxlaNex.API.News
         {
             get
             {
-                return m_LastTransaction;
+                return m_TransactState;
             }
             internal set
             {
-                if (value == m_LastTransaction)
+                if (value == m_TransactState)
                 {
                     return;
                 }
 
-                TransactionState oldstate = m_LastTransaction;
+                TransactionState oldstate = m_TransactState;
 
-                m_LastTransaction = value;
+                m_TransactState = value;
 
                 OnTransactStateChanged(oldstate, value);
             }
@@ -851,8 +851,8 @@ namespace DorraNo.IxlaNex.API.News
                 // DELETE_OK reply.
                 this.TransactState = TransactionState.Deleting;
                 m_UserToken = userToken;
-                string dleteCommand = BuildDeleteCommand();
-                AlertControlMessage alertDelete = new AlertControlMessage(m_AcctNumber, dleteCommand);
+                string deleteCommand = BuildDeleteCommand();
+                AlertControlMessage alertDelete = new AlertControlMessage(m_AcctNumber, deleteCommand);
                 m_MessageContext.SendMessage(alertDelete);
             }));
         }
@@ -1128,7 +1128,7 @@ namespace DorraNo.IxlaNex.API.News
                 // listeners through AlertReady.
                 if ((!this.CopyOnServer) || (this.PropertyDirty))
                 {
-                    m_bStartStreamingInitState = true;
+                    m_StartStreamingPending = true;
                     EventHandler<UpdateCompletedEventArgs> updateCompletedCallBackInStartStreamAsync =
                     delegate(object sender, UpdateCompletedEventArgs e)
                     {
@@ -1138,7 +1138,7 @@ namespace DorraNo.IxlaNex.API.News
                         {
                             // A StopStreaming call made before the update completes clears this
                             // flag, so the pending start is dropped.
-                            if (!m_bStartStreamingInitState)
+                            if (!m_StartStreamingPending)
                             {
                                 //the transaction state is altered by the user and we should ignore the message from the server.
                                 return;
@@ -1190,15 +1190,15 @@ namespace DorraNo.IxlaNex.API.News
 
                 if (this.m_State != AlertState.Streaming)
                 {
-                    m_bStartStreamingInitState = false;
+                    m_StartStreamingPending = false;
                     return;
                 }
 
                 // Stopping leaves the profile Active on the server, not Inactive.
                 State = AlertState.Active;
 
-                string cstopStreamingCommand = BuildStopStreamingCommand();
-                AlertControlMessage stopStreaming = new AlertControlMessage(m_AcctNumber, cstopStreamingCommand);
+                string stopStreamingCommand = BuildStopStreamingCommand();
+                AlertControlMessage stopStreaming = new AlertControlMessage(m_AcctNumber, stopStreamingCommand);
 
                 m_MessageContext.SendMessage(stopStreaming);
             }));
@@ -1291,8 +1291,8 @@ namespace DorraNo.IxlaNex.API.News
                 filterString.Append(" P1");
             }
 
-            int mdValue = ((int)MetaData);
-            // MT_SYMBOLS_ONLY is sent as 7, and a value that converts to 0 adds no B flag. Parse
+            int mdValue = (int)MetaData;
+            // TickerOnly is sent as 7, and a value that converts to 0 adds no B flag. Parse
             // reads only a single digit after B.
             if (MetaData == MetaDataType.TickerOnly)
             {
@@ -1447,7 +1447,7 @@ namespace DorraNo.IxlaNex.API.News
             return alertID;
         }
 
-        internal static Alert Parse(string definition, AlertIDMgr streamingIDMgr, IAccountNumber acctNumber,
+        internal static Alert Parse(string definition, AlertIDMgr alertIDMgr, IAccountNumber acctNumber,
             IEventLogger logger, List<IWireInfo> entitledWires, MessageMgr msgmgr)
         {
             //[01]&1 (H1) [IL][DA][STXX] (P"])APD UID"
@@ -1465,7 +1465,7 @@ namespace DorraNo.IxlaNex.API.News
                 int quoteEndIndex = definition.LastIndexOf('"');
                 int quoteStartIndex = definition.LastIndexOf('"', quoteEndIndex - 1) + 1;
                 // get the UID first: find the two '"'s
-                string UID = definition.Substring(quoteStartIndex, quoteEndIndex - quoteStartIndex).Trim();
+                string uid = definition.Substring(quoteStartIndex, quoteEndIndex - quoteStartIndex).Trim();
                 string state_ackID = definition.Substring(quoteEndIndex + 1).Trim();
 
                 // start profiles dumping point
@@ -1484,22 +1484,22 @@ namespace DorraNo.IxlaNex.API.News
                 string secondPart = definition.Substring(dumpingPointPos, quoteStartIndex - dumpingPointPos - 1).Trim();
 
                 bool readOnly = false;
-                if (UID.Length > 0)
+                if (uid.Length > 0)
                 {
                     // A UID starting with character 0x01 marks a read-only profile, and its first
                     // six characters are removed. If six or fewer characters remain before
                     // removal, the UID ends up empty, the UID setter throws and Parse returns
                     // null.
-                    if (UID[0] == 0x01)
+                    if (uid[0] == 0x01)
                     {
                         readOnly = true;
-                        if (UID.Length >= 6)
+                        if (uid.Length >= 6)
                         {
-                            UID = UID.Remove(0, 6);
+                            uid = uid.Remove(0, 6);
                         }
                         else
                         {
-                            UID = string.Empty;
+                            uid = string.Empty;
                         }
                     }
                 }
@@ -1529,7 +1529,7 @@ namespace DorraNo.IxlaNex.API.News
                 bool active = state_ackID.EndsWith("A", StringComparison.OrdinalIgnoreCase);
 
                 // The ID is between '!' and '(' or between '!' and '[' or till the end.
-                int controlID = ExtractAlertID(secondPart);
+                int alertID = ExtractAlertID(secondPart);
 
                 bool backfill = secondPart.StartsWith("!!");
 
@@ -1537,10 +1537,10 @@ namespace DorraNo.IxlaNex.API.News
                 bool showAll = false;
                 bool suppressHLineOnly = false;
                 bool suppressTempStories = false;
-                bool isTaggedOnly = false;
+                bool hLineTagOnly = false;
 
                 MetaDataType md = MetaDataType.None;
-                int rel = -1;
+                int relevance = -1;
                 if (-1 != paraPos)
                 {
                     // Flags are found as substrings anywhere between '(' and the wire-code
@@ -1553,66 +1553,65 @@ namespace DorraNo.IxlaNex.API.News
 
                     suppressTempStories = !(-1 == fs.IndexOf("T1", StringComparison.OrdinalIgnoreCase));
 
-                    isTaggedOnly = !(-1 == fs.IndexOf("P1", StringComparison.OrdinalIgnoreCase));
+                    hLineTagOnly = !(-1 == fs.IndexOf("P1", StringComparison.OrdinalIgnoreCase));
 
                     // get the meta data type and relevance
-                    int metadata_mask = fs.IndexOf("B", StringComparison.OrdinalIgnoreCase);
-                    if (-1 != metadata_mask)
+                    int metaDataPos = fs.IndexOf("B", StringComparison.OrdinalIgnoreCase);
+                    if (-1 != metaDataPos)
                     {
                         // If B or R is the last character of the section, this index throws and
                         // the catch turns the whole parse into null.
-                        char metadata = fs[metadata_mask + 1];
+                        char metadata = fs[metaDataPos + 1];
                         if (char.IsDigit(metadata))
                         {
-                            // Only one digit after B is read. 7 becomes enum value 2, while
-                            // BuildUpdateCommand writes MT_SYMBOLS_ONLY as 7. With no B flag, or a
-                            // non-digit after it, the type stays MT_NONE rather than the field's
+                            // Only one digit after B is read. 7 is read back as TickerOnly, which
+                            // BuildUpdateCommand writes as 7. With no B flag, or a
+                            // non-digit after it, the type stays None rather than the field's
                             // default.
                             int tmp = int.Parse(new string(metadata, 1));
                             if (7 == tmp)
                             {
-                                tmp = 2;
+                                tmp = (int)MetaDataType.TickerOnly;
                             }
 
                             md = (MetaDataType)tmp;
                         }
                     }
 
-                    int relevance = fs.IndexOf("R", StringComparison.OrdinalIgnoreCase);
-                    if (-1 != relevance)
+                    int relevancePos = fs.IndexOf("R", StringComparison.OrdinalIgnoreCase);
+                    if (-1 != relevancePos)
                     {
                         // R+ means 0, a single digit means that value, and anything else means -1.
                         // Only one digit is read, which fits the -1..9 range the Relevance setter
                         // enforces.
-                        char ch = fs[relevance + 1];
+                        char ch = fs[relevancePos + 1];
                         if ('+' == ch)
                         {
-                            rel = 0;
+                            relevance = 0;
                         }
                         else if (char.IsDigit(ch))
                         {
-                            rel = int.Parse(new string(ch, 1));
+                            relevance = int.Parse(new string(ch, 1));
                         }
                         else
                         {
-                            rel = -1;
+                            relevance = -1;
                         }
                     }
                 }
 
-                // l => interest level, f => filterstring
                 // [01]&1 (H1) [IL][DA][STXX] (P"])APD UID
 
                 char[] parenthesis = new char[] { '(', ')' };
                 // Turns the '|' characters back into parentheses, alternating '(' then ')'. This
                 // undoes BuildUpdateCommand only when the filter's parentheses were balanced
                 // pairs: a)b is sent as a|b and read back as a(b.
-                StringBuilder f = new StringBuilder(firstPart);
+                StringBuilder filter = new StringBuilder(firstPart);
                 int pos = firstPart.IndexOf('|');
                 int offset = 0;
                 while (-1 != pos)
                 {
-                    f.Replace('|', parenthesis[offset % 2], pos, 1);
+                    filter.Replace('|', parenthesis[offset % 2], pos, 1);
                     if (pos != firstPart.Length - 1)
                     {
                         pos = firstPart.IndexOf('|', pos + 1);
@@ -1625,36 +1624,36 @@ namespace DorraNo.IxlaNex.API.News
                     offset++;
                 }
 
-                uint l = 0;
+                uint interestLevel = 0;
                 // The interest level is the single character after '&', and a non-digit gives 0. A
                 // level above 9 is written in full by BuildUpdateCommand, so here &12 x gives
                 // level 1 and leaves 2 x in the filter.
                 if (Char.IsDigit(firstPart[1]))
                 {
-                    l = uint.Parse(new string(firstPart[1], 1));
+                    interestLevel = uint.Parse(new string(firstPart[1], 1));
                 }
 
                 // Drops '&' and the level digit, and the Trim below removes the space. Example: &1
                 // |a OR b| becomes the filter (a OR b).
-                f.Remove(0, 2);
+                filter.Remove(0, 2);
 
                 // An ID missing from the definition comes back as InvalidProfileID. The
                 // constructor then borrows a fresh ID and treats the profile as local only.
-                rval = new Alert(streamingIDMgr, acctNumber, logger, entitledWires, msgmgr, controlID);
+                rval = new Alert(alertIDMgr, acctNumber, logger, entitledWires, msgmgr, alertID);
                 // These setters run while ReadOnly is still false, so they cannot throw
                 // PropertyReadOnlyException. No UidValidating handler is attached to a new alert
                 // yet, so the UID is not checked against other profiles here.
                 rval.SetWireCodes(wireCodes, isExclude);
                 rval.BackFillEnabled = backfill;
                 rval.ShowAll = showAll;
-                rval.HLineTagOnly = isTaggedOnly;
+                rval.HLineTagOnly = hLineTagOnly;
                 rval.SuppressHLineOnly = suppressHLineOnly;
                 rval.SuppressTempStories = suppressTempStories;
                 rval.MetaData = md;
-                rval.IntersetLevel = l;
-                rval.FilterString = f.ToString().Trim();
-                rval.Relevance = rel;
-                rval.UID = UID;
+                rval.IntersetLevel = interestLevel;
+                rval.FilterString = filter.ToString().Trim();
+                rval.Relevance = relevance;
+                rval.UID = uid;
                 rval.ReadOnly = readOnly;
                 rval.State = active ? AlertState.Active : AlertState.Inactive;
                 // Every setter above marks the profile dirty, so this line must stay last for a

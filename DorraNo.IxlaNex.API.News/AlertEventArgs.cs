@@ -15,10 +15,10 @@ namespace DorraNo.IxlaNex.API.News
         private string m_UID;
         private object m_UserToken;
 
-        internal AlertEventArgs(List<IHeadline> hls, Exception error,
+        internal AlertEventArgs(List<IHeadline> headlines, Exception error,
             string uid, object usertoken)
         {
-            m_Headlines = hls;
+            m_Headlines = headlines;
             m_Error = error;
             m_UID = uid;
             m_UserToken = usertoken;

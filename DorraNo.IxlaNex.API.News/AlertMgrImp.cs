@@ -75,7 +75,7 @@ namespace DorraNo.IxlaNex.API.News
                 m_ProfilesDrainTask = m_MsgMgr.CreateMessageContext();
                 // A handler is attached only so the context has a consumer. The responses
                 // themselves are ignored.
-                m_ProfilesDrainTask.NewMessage += this.OnHearBeatResponse;
+                m_ProfilesDrainTask.NewMessage += this.OnHeartBeatResponse;
 
                 m_MsgMgr.StateChanged += this.OnMsgMgrStateChanged;
                 m_ProfilesDrainTimer = new System.Threading.Timer(this.OnProfilesDrainTimer, null, 0, 60000);   // Every 1 minute
@@ -97,7 +97,7 @@ namespace DorraNo.IxlaNex.API.News
                 }
                 // Startup must have run before this, because m_ProfilesDrainTask and m_MsgMgr are
                 // dereferenced without a null check.
-                m_ProfilesDrainTask.NewMessage -= this.OnHearBeatResponse;
+                m_ProfilesDrainTask.NewMessage -= this.OnHeartBeatResponse;
                 m_ProfilesDrainTask.Close();
                 m_ProfilesDrainTask = null;
 
@@ -153,7 +153,7 @@ namespace DorraNo.IxlaNex.API.News
         }
 
         /* Drops each heartbeat response, only used for drain message's async context */
-        private void OnHearBeatResponse(object sender, InboundMessage e)
+        private void OnHeartBeatResponse(object sender, InboundMessage e)
         {
         }
 
@@ -195,8 +195,8 @@ namespace DorraNo.IxlaNex.API.News
             else
             {   /* Drain all profiles at once if no alert object is in Active state */
                 bool singledrain = false;
-                GlobalProfilesDrainMessage e = new GlobalProfilesDrainMessage(m_AcctNumber, singledrain);
-                m_ProfilesDrainTask.SendMessage(e);
+                GlobalProfilesDrainMessage drainMessage = new GlobalProfilesDrainMessage(m_AcctNumber, singledrain);
+                m_ProfilesDrainTask.SendMessage(drainMessage);
             }
 
             return;
@@ -259,7 +259,7 @@ namespace DorraNo.IxlaNex.API.News
             return operationResult;
         }
 
-        /* thread-safety is managed by AlertImp */
+        /* thread-safety is managed by AlertMgrImp */
         public bool UIDInUse_Internal(string uid)
         {
             foreach (Alert a in m_AlertObjects)
@@ -575,7 +575,7 @@ namespace DorraNo.IxlaNex.API.News
 
         /* <summary>
                 Retrieve all alert objects from AMC and start streaming all. 
-                userToken will be passed to the event handler attached to the Completed event, and the callback shall be attached to the Compeleted event.
+                userToken will be passed to the event handler attached to the Completed event, and the callback shall be attached to the Completed event.
                           Both the event handler and the callback will be called.
           </summary> */
         public void RetrieveAsync(object userToken, EventHandler<AlertMgrRetrievalCompletedEventArgs> callback)
@@ -591,7 +591,7 @@ namespace DorraNo.IxlaNex.API.News
                 /* call the callback as long as we already retrieved. 
                  * This check is put in the Task queue in order to ensure the atomicity of m_Retrieved and m_AlertObjects.
                  * Since m_AlertObjects could only be added through this path, once we enter here, m_AlertObjects would 
-                 * NOT be touchd by other threads. */
+                 * NOT be touched by other threads. */
                 if (m_Retrieved)
                 {
                     List<IAlert> AlertList = m_AlertObjects.ConvertAll(delegate(Alert a) { return a as IAlert; });
@@ -623,7 +623,7 @@ namespace DorraNo.IxlaNex.API.News
                         if (x.Error == null)
                         {
                             this.m_RetrieveTask = x.MessageCxt;
-                            this.m_RetrieveTask.NewMessage += this.OnAlertObjectsRestriveal;
+                            this.m_RetrieveTask.NewMessage += this.OnAlertObjectsRetrieval;
                             AlertObjectsRetrievalMessage Msg = new AlertObjectsRetrievalMessage(m_AcctNumber);
                             this.m_RetrieveTask.Tag = Msg;
                             m_UserToken = userToken;
@@ -676,7 +676,7 @@ namespace DorraNo.IxlaNex.API.News
 
         public event EventHandler<AlertMgrRetrievalCompletedEventArgs> Completed;
 
-        private void OnAlertObjectsRestriveal(object sender, InboundMessage e)
+        private void OnAlertObjectsRetrieval(object sender, InboundMessage e)
         {
             this.m_TaskQueue.Post((object s) =>
             {
@@ -687,7 +687,7 @@ namespace DorraNo.IxlaNex.API.News
                     return; /* Already cancelled */
                 }
                 
-                this.m_RetrieveTask.NewMessage -= this.OnAlertObjectsRestriveal;
+                this.m_RetrieveTask.NewMessage -= this.OnAlertObjectsRetrieval;
                 this.m_RetrieveTask.Close();
                 this.m_RetrieveTask.Tag = null;
                 this.m_RetrieveTask = null;
@@ -727,8 +727,8 @@ namespace DorraNo.IxlaNex.API.News
             System.IO.StringReader Reader = new System.IO.StringReader(response);
             // The first line must have the form "name=number". For example, "X=10" produces an
             // AlertIDMgr covering the range 1 to 10. A missing first line or a missing '=' throws.
-            string[] smc = Reader.ReadLine().Split('=');
-            int AlertObjectAmount = int.Parse(smc[1].Trim());
+            string[] nameAndCount = Reader.ReadLine().Split('=');
+            int AlertObjectAmount = int.Parse(nameAndCount[1].Trim());
             this.m_AlertIDMgr = new AlertIDMgr(1, AlertObjectAmount);
 
             string profileStr = Reader.ReadLine();
@@ -800,7 +800,7 @@ namespace DorraNo.IxlaNex.API.News
 
         private static string Command { get { return "!1024"; } }
 
-        /* IOutMessage interface implementaion */
+        /* IOutboundMessage interface implementation */
         public int AccountNumb { get { return m_AccountNumb.AccountNumber; } }
         public QuipHeader.QuipPort Port { get { return QuipHeader.QuipPort.NEWS_SERV_UDP_PORT; } }
         public byte HeaderCommand { get { return 0; } }
@@ -820,7 +820,7 @@ namespace DorraNo.IxlaNex.API.News
         public GlobalProfilesDrainMessage(IAccountNumber acctNumber, bool singledrain)
         {
             m_AccountNumb = acctNumber;
-            // Only false is passed in the code shown, so only the "80 DI" form is ever sent.
+            // Only false is passed, so only the "80 DI" form is ever sent.
             if (singledrain)
                 m_Command = "!1024 1 0";
             else
@@ -830,7 +830,7 @@ namespace DorraNo.IxlaNex.API.News
         private string Command { get { return m_Command; } }
 
 
-        /* IMessage interface implementaion */
+        /* IOutboundMessage interface implementation */
         public int AccountNumb { get { return m_AccountNumb.AccountNumber; } }
         public QuipHeader.QuipPort Port { get { return QuipHeader.QuipPort.NEWS_SERV_UDP_PORT; } }
         public byte HeaderCommand { get { return 0; } }
@@ -854,7 +854,7 @@ namespace DorraNo.IxlaNex.API.News
             this.m_Command = "!1026";
         }
 
-        /* IMessage interface implementaion */
+        /* IOutboundMessage interface implementation */
         public int AccountNumb { get { return m_AccountNumb.AccountNumber; } }
         public QuipHeader.QuipPort Port { get { return QuipHeader.QuipPort.NEWS_SERV_UDP_PORT; } }
         public byte HeaderCommand { get { return 0; } }

@@ -14,10 +14,10 @@ namespace DorraNo.IxlaNex.API.News
         private Exception m_Error = null;
         private bool m_Cancelled = false;
         private object m_UserToken = null;
-        internal CodeListEventArgs(List<ITopicCode> cls, Exception err, bool cancelled, object usertoken)
+        internal CodeListEventArgs(List<ITopicCode> codeList, Exception error, bool cancelled, object usertoken)
         {
-            m_CodeList = cls;
-            m_Error = err;
+            m_CodeList = codeList;
+            m_Error = error;
             m_Cancelled = cancelled;
             m_UserToken = usertoken;
         }

@@ -93,7 +93,7 @@ namespace DorraNo.IxlaNex.API.News
 
     internal interface INetworkConnector
     {
-        void ConnectAsyn(object userToken);
+        void ConnectAsync(object userToken);
         void Cancel();
         event EventHandler<NetworkConnectorCompletionEventArgs> Completed;
     }

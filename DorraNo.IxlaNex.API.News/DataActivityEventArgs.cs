@@ -29,7 +29,7 @@ namespace DorraNo.IxlaNex.API.News
         }
 
         /// <summary>
-        /// True if the is an inbound piece of news (from ixlanex to API) or 
+        /// True if this is an inbound piece of news (from ixlanex to API) or 
         /// false if it is outbound (API to ixlanex.)
         /// </summary>
         public bool InBound { get { return m_InBound; } }

@@ -34,7 +34,7 @@ namespace DorraNo.IxlaNex.API.News
 		/// <summary>
 		/// Connect asynchronously
 		/// </summary>
-		public void ConnectAsyn(object userToken)
+		public void ConnectAsync(object userToken)
 		{
 			m_TaskQueue.Post((s) =>
 			{
@@ -47,11 +47,11 @@ namespace DorraNo.IxlaNex.API.News
 				{
 					m_Logger.LogInfo(ModuleLogID.NetworkConnector, string.Format("Connecting to [{0}:{1}].", m_Server, m_Port));
 
-					// Direction connection
+					// Direct connection
 					m_Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 					m_Socket.BeginConnect(m_Server, m_Port, OnConnectCompleted, new AsyncContext(this, m_Socket));
 				}
-				catch (Exception error)
+				catch (Exception)
 				{
 					string info = string.Format("Failed to connect to [{0}:{1}].", m_Server, m_Port);
 
@@ -93,7 +93,7 @@ namespace DorraNo.IxlaNex.API.News
 		{
 			// The connection object makes this decision whether it is still operational and 
 			// will release it accordingly. It is made now, on the task that completes, so a
-			// ConnectAsyn posted meanwhile keeps its new socket.
+			// ConnectAsync posted meanwhile keeps its new socket.
 			if (e.Status != NetworkConnectionStatus.Connected)
 			{
 				m_Socket = null;

@@ -84,7 +84,7 @@ namespace DorraNo.IxlaNex.API.News
         private void Log(LogLevel level, ModuleLogID id, string message)
         {
             IEventListener listener = Listener;
-            if (listener == null || (int)level > (int)LogLvl)
+            if (listener == null || level > LogLvl)
             {
                 return;
             }

@@ -7,7 +7,7 @@ using System.Text;
 namespace DorraNo.IxlaNex.API.News
 {
 	/// <summary>
-	/// Defines a network provider that is wired up as SOCKET.
+	/// Defines a network provider that reaches the server through an HTTP proxy tunnel (CONNECT).
 	/// </summary>
 	internal class HttpProxyConnector : INetworkConnector
 	{
@@ -33,7 +33,7 @@ namespace DorraNo.IxlaNex.API.News
 		/// <summary>
 		/// Connect asynchronously
 		/// </summary>
-		public void ConnectAsyn(object userToken)
+		public void ConnectAsync(object userToken)
 		{
 			m_TaskQueue.Post((s) =>
 			{
@@ -51,7 +51,7 @@ namespace DorraNo.IxlaNex.API.News
 					// and is reported as an Error completion.
 					m_Socket.BeginConnect(m_CxnInfo.ProxyServerName, int.Parse(m_CxnInfo.ProxyServerPort), OnConnectCompleted, new AsyncContext(this, m_Socket));
 				}
-				catch (Exception error)
+				catch (Exception)
 				{
 					string info = string.Format("Failed to connect to: [{0}].", m_CxnInfo.ProxyServerName);
 					m_Logger.LogInfo(ModuleLogID.NetworkConnector, info);
@@ -93,7 +93,7 @@ namespace DorraNo.IxlaNex.API.News
 		{
 			// The connection object makes this decision whether it is still operational and 
 			// will release it accordingly. It is made now, on the task that completes, so a
-			// ConnectAsyn posted meanwhile keeps its new socket.
+			// ConnectAsync posted meanwhile keeps its new socket.
 			if (e.Status != NetworkConnectionStatus.Connected)
 			{
 				m_Socket = null;
@@ -169,7 +169,7 @@ namespace DorraNo.IxlaNex.API.News
 			return true;
 		}
 
-		void SendProxyMessageAndWait4Response()
+		void SendProxyMessageAndWaitForResponse()
 		{
 			m_TaskQueue.Post((s) =>
 			{
@@ -183,9 +183,9 @@ namespace DorraNo.IxlaNex.API.News
 					// wait until it returns.
 					m_Socket.Send(data);
 
-					m_Logger.LogInfo(ModuleLogID.NetworkConnector, string.Format("Proxy connect message is sent."));
+					m_Logger.LogInfo(ModuleLogID.NetworkConnector, "Proxy connect message is sent.");
 				}
-				catch (Exception error)
+				catch (Exception)
 				{
 					string info = string.Format("Failed to send proxy message to [{0}:{1}].", m_CxnInfo.ServerName, m_CxnInfo.ServerPort);
 
@@ -204,11 +204,11 @@ namespace DorraNo.IxlaNex.API.News
 				}
 
 				// Wait for proxy response
-				Wait4AndProcessProxyResonse();
+				WaitForAndProcessProxyResponse();
 			});
 		}
 
-		private void Wait4AndProcessProxyResonse()
+		private void WaitForAndProcessProxyResponse()
 		{
 			IPEndPoint remoteEndPoint = null;
 
@@ -326,7 +326,7 @@ namespace DorraNo.IxlaNex.API.News
 				{
 					// See if this response is applicable.
 					AsyncContext context = (AsyncContext)ar.AsyncState;
-					// Only the socket from the latest ConnectAsyn or one not yet cancelled is
+					// Only the socket from the latest ConnectAsync or one not yet cancelled is
 					// acted on; stale results are dropped silently.
 					if (context.OperatingSocket != m_Socket)
 					{
@@ -345,7 +345,7 @@ namespace DorraNo.IxlaNex.API.News
 					m_Logger.LogInfo(ModuleLogID.NetworkConnector, string.Format("Conencted to [{0}:{1}] through [{2}:{3}].", m_CxnInfo.ServerName, m_CxnInfo.ServerPort, remoteEndPoint.Address, remoteEndPoint.Port));
 
 					// Send Proxy message
-					SendProxyMessageAndWait4Response();
+					SendProxyMessageAndWaitForResponse();
 				}
 				catch (Exception ex)
 				{

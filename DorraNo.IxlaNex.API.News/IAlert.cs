@@ -31,7 +31,7 @@ namespace DorraNo.IxlaNex.API.News
         bool HLineTagOnly { get; set; }
 
         /* This boolean determines whether only H-Lines (true) or only non H-Lines (false) are received 
-            * BELOWTHETHRESHOLD(Intersest level). */
+            * BELOWTHETHRESHOLD(Interest level). */
         bool SuppressHLineOnly { get; set; }
 
         /* This boolean suppresses temporary stories from being retrieved from the stories database. Set this value to
@@ -46,7 +46,7 @@ namespace DorraNo.IxlaNex.API.News
         /* This unsigned integer is the arbitrary interest threshold for the client application and the news server to
             * enforce. Stories with Interest Level greater than or equal to this threshold are normally forwarded to client.
             * If HLineTagOnly is true, only those stories with line is sent to client, otherwise, only those stories
-            * with line is surpessed */
+            * with line is suppressed */
         uint IntersetLevel { get; set; }
 
         /* This WildCardString specifies a filter to further restrict the stories meeting the codes and other filter
@@ -68,7 +68,7 @@ namespace DorraNo.IxlaNex.API.News
 
         /* <summary>
             Deletes this alert object from the AMC.
-            Causes the SessionMgr.MessageReceived event to be raised when the operation is complete.
+            Causes the DeleteCompleted event to be raised when the operation is complete.
           </summary> */
         void DeleteAsync(object userToken);
         void DeleteAsync(object userToken, EventHandler<DeleteCompletedEventArgs> callback);
@@ -82,8 +82,8 @@ namespace DorraNo.IxlaNex.API.News
         event EventHandler<UpdateCompletedEventArgs> UpdateCompleted;
 
         /* <summary>
-            Suspend this alert object on the AMC. Causes the SessionMgr.MessageReceived event to be raised when the operation is complete.
-            An AlertSuspends StateChanged will be raised as well.
+            Suspend this alert object on the AMC. Causes the SuspendCompleted event to be raised when the operation is complete.
+            State becomes Inactive without StateChanged being raised.
           </summary> */
         void SuspendAsync(object userToken);
         void SuspendAsync(object userToken, EventHandler<SuspendCompletedEventArgs> callback);
@@ -92,7 +92,7 @@ namespace DorraNo.IxlaNex.API.News
 
         /* <summary>
             Enables streaming of content for this alert while maintaining an ongoing subscription to the content signaled by this alert.
-            Returns immediatly, StateChanged event will be raised when the operation completes.
+            Returns immediately, StateChanged event will be raised when the operation completes.
           </summary> */
         void StartStreamingAsync(object userToken);
 
@@ -111,7 +111,7 @@ namespace DorraNo.IxlaNex.API.News
 
         /* Client application specific data. 
          * Set it to any value you intended to be involved in async operation (without user token).
-         * The data set will be passe in the AsyncCompletedEventArgs.Tag */
+         * The library only stores it; handlers can read it from the sending alert. */
         object Tag { get; set; }
 
 

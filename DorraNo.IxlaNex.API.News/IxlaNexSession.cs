@@ -48,12 +48,12 @@ namespace DorraNo.IxlaNex.API.News
 
 		#region Timeout Properties
 
-		private int ConnectTimedOut
+		private int ConnectTimeout
 		{
 			get { return 30000; }
 		}
 
-		private int LoginTimedOut
+		private int LoginTimeout
 		{
 			get { return 60000; }
 		}
@@ -95,7 +95,7 @@ namespace DorraNo.IxlaNex.API.News
 		}
 
 		/// <summary>
-		/// Proxy host and port are required only when the connection method is ProxyServer.
+		/// Proxy host and port are required only when the connection method is HttpProxy.
 		/// </summary>
 		private void ValidateCxnInfo(ConnectionInfo cxnInfo)
 		{
@@ -215,11 +215,11 @@ namespace DorraNo.IxlaNex.API.News
 			connector.Completed += OnConnect_Completed;
 			m_CurrentTask = connector;
 
-			connector.ConnectAsyn(null);
+			connector.ConnectAsync(null);
 			m_TimerStateID = new object();
-			// One-shot timer, since a period of -1 disables repeating. It fires after 30000 ms
-			// unless a completion disposes it first.
-			m_Timer = new Timer(OnConnectTimedOut, m_TimerStateID, ConnectTimedOut, -1);
+			// One-shot timer, since a period of Timeout.Infinite disables repeating. It fires after
+			// 30000 ms unless a completion disposes it first.
+			m_Timer = new Timer(OnConnectTimedOut, m_TimerStateID, ConnectTimeout, Timeout.Infinite);
 		}
 
 		private void OnConnectTimedOut(object state)
@@ -262,7 +262,7 @@ namespace DorraNo.IxlaNex.API.News
 
 					m_CxnInfo = answer.CxnInfo;
 					m_TimerStateID = new object();
-					m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, -1);
+					m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, Timeout.Infinite);
 				});
 			});
 		}
@@ -327,16 +327,14 @@ namespace DorraNo.IxlaNex.API.News
 					m_TimerStateID = new object();
 					// One-shot login timer of 60000 ms, keyed by a new state object like the
 					// connect timer.
-					m_Timer = new Timer(OnLoginTimedOut, m_TimerStateID, LoginTimedOut, -1);
+					m_Timer = new Timer(OnLoginTimedOut, m_TimerStateID, LoginTimeout, Timeout.Infinite);
 				}
 				else
 				{
 
 					ConnectionException err = new ConnectionException(e.Message);
 
-					bool cancelRetry = false;
-
-					OnConnectionChanged(err, cancelRetry, delegate(object sender1, ConnectionStatusChangedEventArgs answer)
+					OnConnectionChanged(err, false, delegate(object sender1, ConnectionStatusChangedEventArgs answer)
 					{
 						if (answer.CancelRetry)
 						{
@@ -351,7 +349,7 @@ namespace DorraNo.IxlaNex.API.News
 
 						m_CxnInfo = answer.CxnInfo;
 						m_TimerStateID = new object();
-						m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, -1);
+						m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, Timeout.Infinite);
 					});
 				}
 			});
@@ -394,7 +392,7 @@ namespace DorraNo.IxlaNex.API.News
 
 					m_CxnInfo = answer.CxnInfo;
 					m_TimerStateID = new object();
-					m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, -1);
+					m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, Timeout.Infinite);
 				});
 			});
 		}
@@ -428,9 +426,8 @@ namespace DorraNo.IxlaNex.API.News
 					// A successful login restarts the retry delay sequence, so the next outage
 					// begins again from the first interval.
 					m_RetryIntervals = new RetryIntervals();
-					bool cancelRetry = false;
 
-					OnConnectionChanged(null, cancelRetry, delegate(object sender1, ConnectionStatusChangedEventArgs answer)
+					OnConnectionChanged(null, false, delegate(object sender1, ConnectionStatusChangedEventArgs answer)
 					{
 						if (!m_SessionStarted)
 						{
@@ -461,9 +458,7 @@ namespace DorraNo.IxlaNex.API.News
 
 					m_EventLogger.LogError(ModuleLogID.Error, err.Message);
 
-					bool cancelRetry = shouldStop;
-
-					OnConnectionChanged(err, cancelRetry, delegate(object sender1, ConnectionStatusChangedEventArgs answer)
+					OnConnectionChanged(err, shouldStop, delegate(object sender1, ConnectionStatusChangedEventArgs answer)
 					{
 						if (shouldStop)
 						{
@@ -484,7 +479,7 @@ namespace DorraNo.IxlaNex.API.News
 
 						m_CxnInfo = answer.CxnInfo;
 						m_TimerStateID = new object();
-						m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, -1);
+						m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, Timeout.Infinite);
 					});
 				}
 			});
@@ -590,7 +585,7 @@ namespace DorraNo.IxlaNex.API.News
 
 					m_CxnInfo = answer.CxnInfo;
 					m_TimerStateID = new object();
-					m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, -1);
+					m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, Timeout.Infinite);
 				});
 			});
 		}
@@ -640,9 +635,7 @@ namespace DorraNo.IxlaNex.API.News
 					err = new ConnectionException(errmsg);
 				}
 
-				bool cancelRetry = shouldStop;
-
-				OnConnectionChanged(err, cancelRetry, delegate(object sender1, ConnectionStatusChangedEventArgs answer)
+				OnConnectionChanged(err, shouldStop, delegate(object sender1, ConnectionStatusChangedEventArgs answer)
 				{
 					if (shouldStop)
 					{
@@ -663,7 +656,7 @@ namespace DorraNo.IxlaNex.API.News
 
 					m_CxnInfo = answer.CxnInfo;
 					m_TimerStateID = new object();
-					m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, -1);
+					m_Timer = new Timer(OnTime2Retry, m_TimerStateID, answer.NextRetry, Timeout.Infinite);
 				});
 			});
 		}
@@ -805,7 +798,7 @@ namespace DorraNo.IxlaNex.API.News
 		{
 			get
 			{
-				IServerInfo tmp = null;
+				IServerInfo result = null;
 				ManualResetEvent completed = new ManualResetEvent(false);
 				m_TaskQueue.Post(delegate 
 				{ 
@@ -813,7 +806,7 @@ namespace DorraNo.IxlaNex.API.News
 					{
 						if (m_ServerInfo != null)
 						{
-							tmp = (IServerInfo) m_ServerInfo.Clone();
+							result = (IServerInfo) m_ServerInfo.Clone();
 						}
 					}
 					finally
@@ -822,7 +815,7 @@ namespace DorraNo.IxlaNex.API.News
 					}
 				});
 				completed.WaitOne();
-				return tmp;
+				return result;
 			}
 		}
 
@@ -830,13 +823,13 @@ namespace DorraNo.IxlaNex.API.News
 		{
 			get
 			{
-				IAccountInfo tmp = null;
+				IAccountInfo result = null;
 				ManualResetEvent completed = new ManualResetEvent(false);
 				m_TaskQueue.Post(delegate 
 				{ 
 					try
 					{
-						tmp = (IAccountInfo) m_AcctInfoInternal.Clone();
+						result = (IAccountInfo) m_AcctInfoInternal.Clone();
 					}
 					finally
 					{
@@ -844,7 +837,7 @@ namespace DorraNo.IxlaNex.API.News
 					}
 				});
 				completed.WaitOne();
-				return tmp;
+				return result;
 			}
 		}
 
@@ -867,7 +860,7 @@ namespace DorraNo.IxlaNex.API.News
 		/// </summary>
 		public IStoryRead CreateStoryRead()
 		{
-			IStoryRead tmp = null;
+			IStoryRead result = null;
 			ManualResetEvent completed = new ManualResetEvent(false);
 			m_TaskQueue.Post(delegate
 			{
@@ -883,7 +876,7 @@ namespace DorraNo.IxlaNex.API.News
 						return;
 					}
 
-					tmp = new StoryReadImp(m_AcctInfoInternal, m_EventLogger, m_msgMgr);
+					result = new StoryReadImp(m_AcctInfoInternal, m_EventLogger, m_msgMgr);
 				}
 				finally
 				{
@@ -891,7 +884,7 @@ namespace DorraNo.IxlaNex.API.News
 				}
 			});
 			completed.WaitOne();
-			return tmp;
+			return result;
 		}
 		#endregion
 
@@ -899,7 +892,7 @@ namespace DorraNo.IxlaNex.API.News
 
 		public IHistoricalSearch CreateHistoricalSearch()
 		{
-			IHistoricalSearch tmp = null;
+			IHistoricalSearch result = null;
 			ManualResetEvent completed = new ManualResetEvent(false);
 			m_TaskQueue.Post(delegate
 			{
@@ -914,7 +907,7 @@ namespace DorraNo.IxlaNex.API.News
 						return;
 					}
 
-					tmp = new HistoricalSearchImp(m_AcctInfoInternal, m_EventLogger, m_AcctInfoInternal.EntitledWiresInternal, m_msgMgr);
+					result = new HistoricalSearchImp(m_AcctInfoInternal, m_EventLogger, m_AcctInfoInternal.EntitledWiresInternal, m_msgMgr);
 				}
 				finally
 				{
@@ -922,7 +915,7 @@ namespace DorraNo.IxlaNex.API.News
 				}
 			});
 			completed.WaitOne();
-			return tmp;
+			return result;
 		}
 		#endregion
 
@@ -930,13 +923,13 @@ namespace DorraNo.IxlaNex.API.News
 
 		public IAlertMgr GetAlertMgr()
 		{
-			IAlertMgr tmp = null;
+			IAlertMgr result = null;
 			ManualResetEvent completed = new ManualResetEvent(false);
 			m_TaskQueue.Post(delegate
 			{
 				try
 				{
-					tmp = GetAlertMgr_Internal();
+					result = GetAlertMgr_Internal();
 				}
 				finally
 				{
@@ -944,7 +937,7 @@ namespace DorraNo.IxlaNex.API.News
 				}
 			});
 			completed.WaitOne();
-			return tmp;
+			return result;
 		}
 
 		/// <summary>
@@ -974,7 +967,7 @@ namespace DorraNo.IxlaNex.API.News
 		#region resource retrieval
 		public IResourceRetrieval CreateResourceRetrieval()
 		{
-			IResourceRetrieval tmp = null;
+			IResourceRetrieval result = null;
 			ManualResetEvent completed = new ManualResetEvent(false);
 			m_TaskQueue.Post(delegate
 			{
@@ -984,7 +977,7 @@ namespace DorraNo.IxlaNex.API.News
 					{
 						return;
 					}
-					tmp = new ResourceRetrievalImp(m_AcctInfoInternal, m_EventLogger, m_msgMgr);
+					result = new ResourceRetrievalImp(m_AcctInfoInternal, m_EventLogger, m_msgMgr);
 				}
 				finally
 				{
@@ -993,7 +986,7 @@ namespace DorraNo.IxlaNex.API.News
 			});
 			completed.WaitOne();
 
-			return tmp;
+			return result;
 		}
 		#endregion
 
@@ -1001,7 +994,7 @@ namespace DorraNo.IxlaNex.API.News
 		#region top stories
 		public ITopStories CreateTopStories()
 		{
-			ITopStories tmp = null;
+			ITopStories result = null;
 			ManualResetEvent completed = new ManualResetEvent(false);
 			m_TaskQueue.Post(delegate
 			{
@@ -1011,7 +1004,7 @@ namespace DorraNo.IxlaNex.API.News
 					{
 						return;
 					}
-					tmp = new TopStoriesImp(m_AcctInfoInternal, m_EventLogger, m_AcctInfoInternal.EntitledWiresInternal, m_msgMgr);
+					result = new TopStoriesImp(m_AcctInfoInternal, m_EventLogger, m_AcctInfoInternal.EntitledWiresInternal, m_msgMgr);
 				}
 				finally
 				{
@@ -1019,7 +1012,7 @@ namespace DorraNo.IxlaNex.API.News
 				}
 			});
 			completed.WaitOne();
-			return tmp;
+			return result;
 		}
 		#endregion
 
@@ -1027,7 +1020,7 @@ namespace DorraNo.IxlaNex.API.News
 
 		public ICodeListLookup CreateCodeListLookup()
 		{
-			ICodeListLookup tmp = null;
+			ICodeListLookup result = null;
 			ManualResetEvent completed = new ManualResetEvent(false);
 			m_TaskQueue.Post(delegate
 			{
@@ -1037,7 +1030,7 @@ namespace DorraNo.IxlaNex.API.News
 					{
 						return;
 					}
-					tmp = new CodelistLookupImp(this, m_EventLogger);
+					result = new CodelistLookupImp(this, m_EventLogger);
 				}
 				finally
 				{
@@ -1045,7 +1038,7 @@ namespace DorraNo.IxlaNex.API.News
 				}
 			});
 			completed.WaitOne();
-			return tmp;
+			return result;
 		}
 		#endregion
 
@@ -1053,7 +1046,7 @@ namespace DorraNo.IxlaNex.API.News
 
 		public IMultiSymbolSearch CreateMultiSymbolSearch()
 		{
-			IMultiSymbolSearch tmp = null;
+			IMultiSymbolSearch result = null;
 			ManualResetEvent completed = new ManualResetEvent(false);
 			m_TaskQueue.Post(delegate
 			{
@@ -1064,7 +1057,7 @@ namespace DorraNo.IxlaNex.API.News
 						return;
 					}
 					// Create the MultiSymbolSearchImp: 
-					tmp = new MultiSymbolSearchImp(this, m_EventLogger);
+					result = new MultiSymbolSearchImp(this, m_EventLogger);
 				}
 				finally
 				{
@@ -1072,7 +1065,7 @@ namespace DorraNo.IxlaNex.API.News
 				}
 			});
 			completed.WaitOne();
-			return tmp;
+			return result;
 		}
 		#endregion
 

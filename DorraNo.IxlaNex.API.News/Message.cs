@@ -277,7 +277,7 @@ namespace DorraNo.IxlaNex.API.News
         }
 
         /// <summary>
-        /// A synchronous method to create a new message context if port availabile.
+        /// A synchronous method to create a new message context if port available.
         /// </summary>
         public IMessageContext CreateMessageContext()
         {
@@ -307,7 +307,7 @@ namespace DorraNo.IxlaNex.API.News
                     newChannel.Closing += OnMessageContextClosing;
                     newChannel.Sending += OnMessageContextSending;
                     m_MessageContexts.Add(chanID, newChannel);
-                    newMessageContext = newChannel as IMessageContext;
+                    newMessageContext = newChannel;
                 }
                 finally
                 {
@@ -324,7 +324,7 @@ namespace DorraNo.IxlaNex.API.News
         }
 
         /// <summary>
-        /// An asynchronous method to create a new message context if port availabile.
+        /// An asynchronous method to create a new message context if port available.
         /// </summary>
         /// <param name="callback">Callback when message context is created or error occurs.</param>
         public void CreateMessageContextAsync(CreateMessageContextCallback callback)
@@ -349,7 +349,7 @@ namespace DorraNo.IxlaNex.API.News
                 newChannel.Sending += OnMessageContextSending;
                 m_MessageContexts.Add(chanID, newChannel);
                 callback(new CreateMessageContextEventArgs(
-                        newChannel as IMessageContext, null));
+                        newChannel, null));
             });
         }
 
@@ -401,11 +401,11 @@ namespace DorraNo.IxlaNex.API.News
                 int chanID = e.ChannelID;
                 if (m_MessageContexts.ContainsKey(chanID))
                 {
-                    MessageContext act = m_MessageContexts[chanID];
+                    MessageContext ctx = m_MessageContexts[chanID];
                     m_MessageContexts.Remove(chanID);
                     m_ChannelIDMgr.ReturnID(chanID);
-                    act.Closing -= OnMessageContextClosing;
-                    act.Sending -= OnMessageContextSending;
+                    ctx.Closing -= OnMessageContextClosing;
+                    ctx.Sending -= OnMessageContextSending;
                 }
             });
         }
@@ -506,7 +506,7 @@ namespace DorraNo.IxlaNex.API.News
 
         /// <summary>
         /// Network IO call back. Process the received buffer with message header
-        /// or parital message at the head. Restart IO if partial message at
+        /// or partial message at the head. Restart IO if partial message at
         /// the end.
         /// </summary>
         /// <param name="ar"></param>
@@ -532,10 +532,10 @@ namespace DorraNo.IxlaNex.API.News
                     m_Logger.LogInfo(ModuleLogID.Error, "NetworkIOCompleted - socket Connected is false.");
                     return;
                 }
-                int byteReadHead = 0;
+                int bytesRead = 0;
                 try
                 {
-                    byteReadHead = m_NetworkSocket.EndReceive(ar);
+                    bytesRead = m_NetworkSocket.EndReceive(ar);
                 }
                 catch (Exception ex)
                 {
@@ -555,9 +555,9 @@ namespace DorraNo.IxlaNex.API.News
                 }
                 try
                 {
-                    m_Logger.LogInfo(ModuleLogID.SocketRxByte, string.Format("{0} bytes received", byteReadHead));
+                    m_Logger.LogInfo(ModuleLogID.SocketRxByte, string.Format("{0} bytes received", bytesRead));
                     // Zero bytes from EndReceive means the peer closed its side.
-                    if (byteReadHead == 0)
+                    if (bytesRead == 0)
                     {
                         m_Logger.LogError(ModuleLogID.Error, "Received 0 byte - remote socket closed.");
                         HandleNetworkIOError();
@@ -569,7 +569,7 @@ namespace DorraNo.IxlaNex.API.News
                     int desiredSize =
                         (m_QuipHeader == null ? QuipHeader.HeaderLength :
                         (int)m_QuipHeader.PayloadLength);
-                    int rBufLen = m_RxBufferOffSet + byteReadHead;
+                    int rBufLen = m_RxBufferOffSet + bytesRead;
                     m_RxBufferOffSet = rBufLen;
                     // Check if we have more data for this header
                     if (rBufLen < desiredSize)
@@ -578,7 +578,7 @@ namespace DorraNo.IxlaNex.API.News
                         // Grow the receive buffer only as the payload actually arrives
                         if (m_RxBufferOffSet >= m_RxBuffer.Length)
                         {
-                            int newSize = (int)Math.Min((long)m_RxBuffer.Length * 2, (long)desiredSize);
+                            int newSize = (int)Math.Min((long)m_RxBuffer.Length * 2, desiredSize);
                             Array.Resize(ref m_RxBuffer, newSize);
                         }
                         // A receive may return fewer bytes than requested. The remainder is

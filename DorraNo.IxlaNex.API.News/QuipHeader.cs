@@ -59,20 +59,20 @@ namespace DorraNo.IxlaNex.API.News
         /// A client message is always a whole message, so begin and end are set with it.
         /// </summary>
         public static byte[] CreateQuipHeaderBuffer(ushort channelID, bool specialFlag, uint payloadLength,
-            byte headerCommand, ushort accountNumb, QuipPort port)
+            byte headerCommand, ushort accountNumber, QuipPort port)
         {
             byte flags = (byte)(BeginBit | EndBit | (specialFlag ? SpecialBit : 0));
-            return CreateQuipHeaderBuffer(flags, channelID, payloadLength, headerCommand, accountNumb, port);
+            return CreateQuipHeaderBuffer(flags, channelID, payloadLength, headerCommand, accountNumber, port);
         }
 
         public static byte[] CreateQuipHeaderBuffer(byte flags, ushort channelID, uint payloadLength,
-            byte headerCommand, ushort accountNumb, QuipPort port)
+            byte headerCommand, ushort accountNumber, QuipPort port)
         {
             return new byte[]
             {
                 Marker, flags, headerCommand, (byte)port,
                 (byte)(channelID >> 8), (byte)channelID,
-                (byte)(accountNumb >> 8), (byte)accountNumb,
+                (byte)(accountNumber >> 8), (byte)accountNumber,
                 (byte)(payloadLength >> 24), (byte)(payloadLength >> 16), (byte)(payloadLength >> 8), (byte)payloadLength
             };
         }

@@ -43,13 +43,13 @@ namespace DorraNo.IxlaNex.API.News
         }
         public ITopicCode Clone()
         {
-            TopicCode ncode = (TopicCode)MemberwiseClone();
-            ncode.m_Children = new List<ITopicCode>();
+            TopicCode clone = (TopicCode)MemberwiseClone();
+            clone.m_Children = new List<ITopicCode>();
             foreach (var child in m_Children)
             {
-                ncode.Children.Add(child.Clone());
+                clone.Children.Add(child.Clone());
             }
-            return ncode;
+            return clone;
         }
 
         public object Tag { get { return m_Tag; } set { m_Tag = value; } }

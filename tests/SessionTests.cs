@@ -140,7 +140,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
             BlockingQueue<NetworkConnectorCompletionEventArgs> done = new BlockingQueue<NetworkConnectorCompletionEventArgs>();
             connector.Completed += (s, e) => done.Add(e);
 
-            connector.ConnectAsyn(null);
+            connector.ConnectAsync(null);
             NetworkConnectorCompletionEventArgs tunnel = done.Take();
             Assert.Equal(NetworkConnectionStatus.Connected, tunnel.Status);
             byte[] hello = new byte[5];
@@ -150,12 +150,12 @@ namespace DorraNo.IxlaNex.API.News.Tests
 
             way[0] = "HTTP/1.0 200 Connection established\r\n\r\n";
             connector.Cancel();
-            connector.ConnectAsyn(null);
+            connector.ConnectAsync(null);
             Assert.Equal(NetworkConnectionStatus.Canceled, done.Take().Status);
             Assert.Equal(NetworkConnectionStatus.Connected, done.Take().Status);
 
             way[0] = null;
-            connector.ConnectAsyn(null);
+            connector.ConnectAsync(null);
             Assert.Equal(NetworkConnectionStatus.Error, done.Take(40000).Status);
             proxy.Stop();
             accepted.ForEach(s => s.Close());
