@@ -181,7 +181,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 			this.m_chkEnableRelevance.TabIndex = 42;
 			this.m_chkEnableRelevance.Text = "Enable Relevance";
 			this.m_chkEnableRelevance.UseVisualStyleBackColor = true;
-			this.m_chkEnableRelevance.CheckedChanged += new System.EventHandler(this.m_chkRelevanceOff_CheckedChanged);
+			this.m_chkEnableRelevance.CheckedChanged += new System.EventHandler(this.m_chkEnableRelevance_CheckedChanged);
 			// 
 			// m_nRelevance
 			// 

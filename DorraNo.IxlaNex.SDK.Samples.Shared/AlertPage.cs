@@ -25,19 +25,19 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 			InitializeComponent();
 		}
 
-		public void Start(IxlaNexSession ne) {
-			Start(ne, null);
+		public void Start(IxlaNexSession session) {
+			Start(session, null);
 		}
-		public void Start(IxlaNexSession ne,IAlert alert) {
-			m_IxlaNex = ne;
+		public void Start(IxlaNexSession session,IAlert alert) {
+			m_IxlaNex = session;
 			m_Alert = alert;
 
-			string av = AvailableAlertName;
+			string alertName = AvailableAlertName;
 
 			if (null == m_Alert) {
-				m_Alert = m_IxlaNex.GetAlertMgr().GetAlertObjectByUID(av);
+				m_Alert = m_IxlaNex.GetAlertMgr().GetAlertObjectByUID(alertName);
 				if (null == m_Alert) {
-					m_Alert = m_IxlaNex.GetAlertMgr().CreateAlertObject(av);									
+					m_Alert = m_IxlaNex.GetAlertMgr().CreateAlertObject(alertName);									
 				}
 			}
 			m_Alert.AlertReady += OnAlertReady;
@@ -57,8 +57,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 		void OnAlertReady(object sender, AlertEventArgs e) {
 			if (null != e.Error) {
 				EventHandler err = (s, er) => {
-					string errmsg = String.Format("{0} error: {1}", e.UID, e.Error.Message);
-					MessageBoxWnd.Show("Error", errmsg);
+					MessageBoxWnd.Show("Error", String.Format("{0} error: {1}", e.UID, e.Error.Message));
 				};
 				BeginInvoke(err, this, EventArgs.Empty);
 				return;
@@ -72,8 +71,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 		void OnStoryReadCompleted(object sender, StoryReadCompletedEventArgs e) {
 			if (null != e.Error) {
 				EventHandler err = (s, er) => {
-					string errmsg = "Story Read Error: " + e.Error.Message;
-					MessageBoxWnd.Show("Error", errmsg);
+					MessageBoxWnd.Show("Error", "Story Read Error: " + e.Error.Message);
 				};
 				BeginInvoke(err, this, EventArgs.Empty);
 				return;
@@ -220,7 +218,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 			}
 		}
 
-		private void m_chkRelevanceOff_CheckedChanged(object sender, EventArgs e) {
+		private void m_chkEnableRelevance_CheckedChanged(object sender, EventArgs e) {
 			m_nRelevance.Enabled = m_chkEnableRelevance.Checked;
 		}
 	}

@@ -28,8 +28,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             // Batches carrying an error are dropped without output.
             if (e.Error == null)
             {
-                List<IHeadline> headlines = e.Headlines;
-                foreach (IHeadline hlInfo in headlines)
+                foreach (IHeadline hlInfo in e.Headlines)
                 {
                     DisplayHeadline(hlInfo);
                 }
@@ -47,13 +46,13 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
         private void DisplayHeadline(IHeadline headline)
         {
             string headlineText = headline.HeadlineText.Trim();
-            int maxHLlen = 52;
-            string extnd = "...";
+            int maxLength = 52;
+            string ellipsis = "...";
             // Long text is cut so the result is exactly 52 characters. A 60-character headline
             // becomes its first 49 characters plus "...".
-            if (headlineText.Length > maxHLlen)
+            if (headlineText.Length > maxLength)
             {
-                headlineText = String.Concat(headlineText.Substring(0, maxHLlen - extnd.Length), extnd);
+                headlineText = String.Concat(headlineText.Substring(0, maxLength - ellipsis.Length), ellipsis);
             }
             // Padding the date to 10, the time to 8 and the wire ID to 4 keeps rows in fixed
             // columns.

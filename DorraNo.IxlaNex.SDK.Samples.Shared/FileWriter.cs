@@ -31,8 +31,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
         {
             if (e.Error == null)
             {
-                List<IHeadline> headlines = e.Headlines;
-                foreach (IHeadline headline in headlines)
+                foreach (IHeadline headline in e.Headlines)
                 {
                     this.WriteStoryToFile(headline);
                 }
@@ -50,7 +49,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             {
                 Directory.CreateDirectory(this.m_OutputRoot + path);
             }
-            string str2 = headline.ResourceID + " " + headline.PublishedDateTime.ToString("HH-mm-ss-fff") + ".txt";
+            string fileName = headline.ResourceID + " " + headline.PublishedDateTime.ToString("HH-mm-ss-fff") + ".txt";
             StringBuilder builder = new StringBuilder();
             builder.AppendLine(headline.ResourceID);
             builder.AppendLine();
@@ -59,7 +58,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             builder.AppendLine(headline.Synopsis);
             builder.AppendLine();
             builder.AppendLine(headline.ExchangeTickerSymbols);
-            File.WriteAllText(this.m_OutputRoot + path + str2, builder.ToString());
+            File.WriteAllText(this.m_OutputRoot + path + fileName, builder.ToString());
         }
     }
 }

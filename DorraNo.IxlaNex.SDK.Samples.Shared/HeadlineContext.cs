@@ -49,8 +49,8 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
 
         private void InitializeComponent()
         {
-            DataGridViewCellStyle e = new DataGridViewCellStyle();
-            DataGridViewCellStyle s = new DataGridViewCellStyle();
+            DataGridViewCellStyle alternatingRowStyle = new DataGridViewCellStyle();
+            DataGridViewCellStyle cellStyle = new DataGridViewCellStyle();
             this.m_Headlines = new DataGridView();
             this.label1 = new Label();
             this.m_txtMetaData = new TextBox();
@@ -75,19 +75,19 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             this.m_Headlines.AllowUserToAddRows = false;
             this.m_Headlines.AllowUserToDeleteRows = false;
             this.m_Headlines.AllowUserToResizeRows = false;
-            e.BackColor = Color.Cornsilk;
-            this.m_Headlines.AlternatingRowsDefaultCellStyle = e;
+            alternatingRowStyle.BackColor = Color.Cornsilk;
+            this.m_Headlines.AlternatingRowsDefaultCellStyle = alternatingRowStyle;
             this.m_Headlines.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.m_Headlines.BackgroundColor = SystemColors.Window;
             this.m_Headlines.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-            s.Alignment = DataGridViewContentAlignment.MiddleLeft;
-            s.BackColor = SystemColors.Window;
-            s.Font = new Font("Arial Unicode MS", 12f, FontStyle.Regular, GraphicsUnit.Point, 0);
-            s.ForeColor = SystemColors.ControlText;
-            s.SelectionBackColor = SystemColors.Highlight;
-            s.SelectionForeColor = SystemColors.HighlightText;
-            s.WrapMode = DataGridViewTriState.False;
-            this.m_Headlines.DefaultCellStyle = s;
+            cellStyle.Alignment = DataGridViewContentAlignment.MiddleLeft;
+            cellStyle.BackColor = SystemColors.Window;
+            cellStyle.Font = new Font("Arial Unicode MS", 12f, FontStyle.Regular, GraphicsUnit.Point, 0);
+            cellStyle.ForeColor = SystemColors.ControlText;
+            cellStyle.SelectionBackColor = SystemColors.Highlight;
+            cellStyle.SelectionForeColor = SystemColors.HighlightText;
+            cellStyle.WrapMode = DataGridViewTriState.False;
+            this.m_Headlines.DefaultCellStyle = cellStyle;
             // Rows as high as the 12 pt cell font; in lower rows Mono draws no text.
             this.m_Headlines.RowTemplate.Height = 0x1c;
             this.m_Headlines.Location = new Point(0, 0);

@@ -2,16 +2,16 @@ using System;
 
 namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 	/// <summary>
-	/// Start and ShutDown return true on failure, not success; callers must test for true to detect
-	/// a problem.
+	/// Start and ShutDown return true on success; callers attach HandleHeadlines only when Start
+	/// returns true.
 	/// </summary>
 	public interface IHeadlineHandler {
 		/// <summary>
 		///		Starts the Headline Handler.
 		/// </summary>
 		/// <returns>
-		///		<b>true</b> if there was a problem starting the
-		///		handler; otherwise <b>false</b>.
+		///		<b>true</b> if the handler started; otherwise
+		///		<b>false</b>.
 		/// </returns>
 		///
 		bool Start();
@@ -31,8 +31,8 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 		///		Shuts down the Headline Handler.
 		///	</summary>
 		/// <returns>
-		///		<b>true</b> if there was a problem shutting 
-		///		down the hander; otherwise <b>false</b>.
+		///		<b>true</b> if the handler shut down; otherwise
+		///		<b>false</b>.
 		///	</returns>
 		bool ShutDown();
 

@@ -5,7 +5,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 	/// </summary>
 	public interface IStartable
 	{
-		void Start( IxlaNexSession ne );
+		void Start( IxlaNexSession session );
 		void Shutdown( bool shuttingdown );
 	}
 }

@@ -6,8 +6,8 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 	using DorraNo.IxlaNex.API.News;
 
 	public class LoginInfo : ILoginInfo {
-		private static int RetrieveCount;
-		private int m_MyFile;
+		private static int InstanceCount;
+		private int m_FileIndex;
 
 		private static string[] FileNames {
 			get { return new string[] {
@@ -28,7 +28,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 		private string m_ProxyPassword = string.Empty;
 
 		public LoginInfo() {
-			m_MyFile = RetrieveCount++ % FileNames.Length;
+			m_FileIndex = InstanceCount++ % FileNames.Length;
 		}
 
 		#region ILoginInfo Members
@@ -93,20 +93,20 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared {
 				sw.WriteLine("ProxyServerName=" + ProxyServerName);
 				sw.WriteLine("ProxyServerPort=" + ProxyServerPort);
 				sw.Flush();
-				File.WriteAllText(FileNames[m_MyFile], sb.ToString());
+				File.WriteAllText(FileNames[m_FileIndex], sb.ToString());
 			} catch (Exception) { /* this data is not crucial so... */ }
 		}
 
 		public void Retrieve() {
 			try {
-				string content = File.ReadAllText(FileNames[m_MyFile]);
+				string content = File.ReadAllText(FileNames[m_FileIndex]);
 				StringReader sr = new StringReader(content);
-				string buf;
-				while (null != (buf = sr.ReadLine())) {
-					string[] pair = buf.Split(new char[] { '=' }, 2);
-					string type = pair[0].Trim();
+				string line;
+				while (null != (line = sr.ReadLine())) {
+					string[] pair = line.Split(new char[] { '=' }, 2);
+					string key = pair[0].Trim();
 					string data = pair[1].Trim();
-					switch (type) {
+					switch (key) {
 						case "UserName": UserName = data; break;
 						case "Password": Password = data; break;
 						case "ServerName": ServerHost = data; break;

@@ -62,12 +62,12 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
 		/// Starts any IxlaNex calls and initializes
 		/// any defaults.
 		/// </summary>
-        /// <param name="ne">IxlaNexSession used in all IxlaNex calls.</param>
-        public void Start(IxlaNexSession ne)
+        /// <param name="session">IxlaNexSession used in all IxlaNex calls.</param>
+        public void Start(IxlaNexSession session)
 		{
 			// Start must run before the control loads, because LoadData reads m_Search and the
 			// handlers use m_StoryRead.
-			m_IxlaNex = ne;
+			m_IxlaNex = session;
 
             m_Search = m_IxlaNex.CreateHistoricalSearch();
             m_Search.Completed += OnSearchCompleted;
@@ -88,8 +88,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
                 // Completed may be raised off the UI thread, so all control access is marshalled
                 // through BeginInvoke.
                 BeginInvoke(new EventHandler(delegate(object s, EventArgs er) {
-                    string msg = "Story read error: " + e.Error.Message;
-                    MessageBoxWnd.Show("Story read error", msg);
+                    MessageBoxWnd.Show("Story read error", "Story read error: " + e.Error.Message);
                 }), this, EventArgs.Empty);
                 return;
             }
@@ -105,8 +104,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
 			if (e.Error != null)
 			{
 				BeginInvoke(new EventHandler(delegate(object s, EventArgs er) {
-					string msg = "Search error: " + e.Error.Message;
-                    MessageBoxWnd.Show("Search error", msg);
+                    MessageBoxWnd.Show("Search error", "Search error: " + e.Error.Message);
 
                     m_btnSearch.Enabled = true;
                     // The buttons were disabled when the request started, so they must be
@@ -286,30 +284,28 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             }
             else if (m_rdSince.Checked)
             {
-                DateTime since = m_dtSince.Value;
-                m_Search.Since = since;
+                m_Search.Since = m_dtSince.Value;
             }
             else if (m_rdBefore.Checked)
             {
-                DateTime before = m_dtBefore.Value;
-                m_Search.Before = before;
+                m_Search.Before = m_dtBefore.Value;
             }
             else
             {
-                DateTime dt1 = m_dtFrom.Value;
-                DateTime dt2 = m_dtTo.Value;
+                DateTime start = m_dtFrom.Value;
+                DateTime end = m_dtTo.Value;
 
                 // The pickers may be set in either order; swapping makes the range start no later
                 // than its end. For example, From 2010-05-01 and To 2010-03-01 are sent as
                 // 2010-03-01 to 2010-05-01.
-                if (dt1.CompareTo(dt2) > 0)
+                if (start.CompareTo(end) > 0)
                 {
-                    DateTime temp = dt1;
-                    dt1 = dt2;
-                    dt2 = temp;
+                    DateTime temp = start;
+                    start = end;
+                    end = temp;
                 }
 
-                m_Search.Range(dt1, dt2);
+                m_Search.Range(start, end);
             }
 		}
 
@@ -430,7 +426,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             return m_Search.Name;
         }
 
-        private void m_chkRelevanceOff_CheckedChanged(object sender, EventArgs e)
+        private void m_chkEnableRelevance_CheckedChanged(object sender, EventArgs e)
         {
             m_nRelevance.Enabled = m_chkEnableRelevance.Checked;
         }
@@ -781,7 +777,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.Shared
             this.m_chkEnableRelevance.TabIndex = 39;
             this.m_chkEnableRelevance.Text = "Enable Relevance";
             this.m_chkEnableRelevance.UseVisualStyleBackColor = true;
-            this.m_chkEnableRelevance.CheckedChanged += new EventHandler(this.m_chkRelevanceOff_CheckedChanged);
+            this.m_chkEnableRelevance.CheckedChanged += new EventHandler(this.m_chkEnableRelevance_CheckedChanged);
             // 
             // m_nRelevance
             // 
