@@ -186,13 +186,13 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleAlertConsole
       get
       {
         String version = String.Empty;
-        String assembleyName = Assembly.GetExecutingAssembly().FullName;
+        String assemblyName = Assembly.GetExecutingAssembly().FullName;
 
-        var strings = assembleyName.Split(new Char[] { ',' });
+        var parts = assemblyName.Split(new Char[] { ',' });
 
         var prefix = "Version=";
 
-        foreach(var item in strings)
+        foreach(var item in parts)
         {
           var tag = item.Trim();
 
@@ -211,12 +211,12 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleAlertConsole
     {
       get
       {
-        String assembleyName = Assembly.GetExecutingAssembly().FullName;
+        String assemblyName = Assembly.GetExecutingAssembly().FullName;
 
-        var strings = assembleyName.Split(new Char[] { ',' });
+        var parts = assemblyName.Split(new Char[] { ',' });
 
         // The first comma-separated part of the full assembly name is the simple name.
-        return strings[0];
+        return parts[0];
       }
     }
   }

@@ -21,11 +21,11 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleAlertGUI
 
         private IxlaNexSession m_IxlaNex;
 
-        public AlertMgrRetrievalWnd(IxlaNexSession ne)
+        public AlertMgrRetrievalWnd(IxlaNexSession session)
         {
             InitializeComponent();
 
-            m_IxlaNex = ne;
+            m_IxlaNex = session;
         }
 
         private void m_btnExit_Click(object sender, EventArgs e)
@@ -48,7 +48,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleAlertGUI
             Application.Exit();
         }
 
-        private void LoginStatusWnd_Load(object sender, EventArgs e)
+        private void AlertMgrRetrievalWnd_Load(object sender, EventArgs e)
         {
             // Subscribed before retrieval starts, so connection errors during the fetch reach the
             // status label.
@@ -183,7 +183,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleAlertGUI
             Name = "AlertMgrRetrievalWnd";
             ShowIcon = false;
             Text = "Retrieving Alerts";
-            Load += new System.EventHandler(LoginStatusWnd_Load);
+            Load += new System.EventHandler(AlertMgrRetrievalWnd_Load);
             ResumeLayout(false);
             PerformLayout();
         }

@@ -21,11 +21,11 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleAlertGUI
         private IxlaNexSession m_IxlaNex;
         private ClosableAlertPage m_AlertPage;
 
-        public MainWnd(IxlaNexSession ne)
+        public MainWnd(IxlaNexSession session)
         {
             InitializeComponent();
 
-            m_IxlaNex = ne;
+            m_IxlaNex = session;
             // Removed again in MainWnd_FormClosed, so the session stops calling into this window
             // once it closes.
             m_IxlaNex.ConnectionStatusChanged += new EventHandler<ConnectionStatusChangedEventArgs>(OnConnectionStatusChanged);

@@ -23,7 +23,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleSearchConsole
     {
         private string m_FilterString = "*";
         /// <summary>
-        /// Parsed from nowhere and never read by SearchConsole.
+        /// Not read from the file, and never read by SearchConsole.
         /// </summary>
         private uint m_HeadlineLimit = 8;
         private bool m_IsSince = true;

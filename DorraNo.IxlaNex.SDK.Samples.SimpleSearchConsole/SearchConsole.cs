@@ -155,8 +155,8 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleSearchConsole
             {
                 string version = string.Empty;
 
-                string temp = System.Reflection.Assembly.GetExecutingAssembly().FullName;
-                string[] values = temp.Split(new char[] { ',' });
+                string assemblyName = System.Reflection.Assembly.GetExecutingAssembly().FullName;
+                string[] values = assemblyName.Split(new char[] { ',' });
                 string versionprefix = "Version=";
                 foreach (string value in values)
                 {
@@ -179,10 +179,10 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleSearchConsole
         {
             get
             {
-                string word = System.Reflection.Assembly.GetExecutingAssembly().FullName;
-                string[] words = word.Split(new char[] { ',' });
+                string assemblyName = System.Reflection.Assembly.GetExecutingAssembly().FullName;
+                string[] parts = assemblyName.Split(new char[] { ',' });
                 // The simple name is the text before the first comma of FullName.
-                return words[0];
+                return parts[0];
             }
         }
     }

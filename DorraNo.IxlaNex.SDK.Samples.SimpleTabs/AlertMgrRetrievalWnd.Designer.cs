@@ -65,7 +65,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleTabs
 			Name = "AlertMgrRetrievalWnd";
 			ShowIcon = false;
 			Text = "Retrieving Alerts";
-			Load += new EventHandler(LoginStatusWnd_Load);
+			Load += new EventHandler(AlertMgrRetrievalWnd_Load);
 			ResumeLayout(false);
 			PerformLayout();
 		}

@@ -8,10 +8,10 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleTabs
     partial class AlertMgrRetrievalWnd : Form
     {
         private IxlaNexSession m_IxlaNex;
-		public AlertMgrRetrievalWnd(IxlaNexSession ne)
+		public AlertMgrRetrievalWnd(IxlaNexSession session)
         {
             InitializeComponent();
-			m_IxlaNex = ne;
+			m_IxlaNex = session;
         }
 
         private void m_btnExit_Click(object sender, EventArgs e)
@@ -30,7 +30,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleTabs
 			Application.Exit();
 		}
 
-		private void LoginStatusWnd_Load(object sender, EventArgs e)
+		private void AlertMgrRetrievalWnd_Load(object sender, EventArgs e)
 		{
 			// Subscribe before starting retrieval so that connection changes during the request
 			// are seen.

@@ -11,18 +11,18 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleTabs
 	{
 		private IxlaNexSession m_IxlaNex;
 		private String m_CxnMessage = "Connection Status";
-		public MainWnd(IxlaNexSession ne)
+		public MainWnd(IxlaNexSession session)
 		{
 			InitializeComponent();
-			m_IxlaNex = ne;
+			m_IxlaNex = session;
 			m_IxlaNex.ConnectionStatusChanged += OnConnectionStatusChanged;
 			Text = Text + " - version:" + Application.ProductVersion;
 		}
 
 		private void MainWnd_Load(object sender, EventArgs e)
 		{
-			IAlertMgr AlerMgr = m_IxlaNex.GetAlertMgr();
-			foreach (IAlert Alert in AlerMgr.GetAlertObjects())
+			IAlertMgr AlertMgr = m_IxlaNex.GetAlertMgr();
+			foreach (IAlert Alert in AlertMgr.GetAlertObjects())
 			{
 				NDPowerUI.ClosableAlertPage AlertPage = new NDPowerUI.ClosableAlertPage();
 				AlertPage.Dock = DockStyle.Fill;

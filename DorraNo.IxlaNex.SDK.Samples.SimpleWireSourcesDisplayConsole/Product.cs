@@ -19,15 +19,15 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleWireSourcesDisplayConsole
         Assembly a = System.Reflection.Assembly.GetExecutingAssembly();
         string fullName = a.FullName;
         string[] nameVerSplit = fullName.Split(',');
-        string temp = "Version=";
+        string versionPrefix = "Version=";
         foreach (string s in nameVerSplit)
         {
           // The parts after the first begin with a space, so trimming is needed for StartsWith to
           // match.
           string trimmed = s.Trim();
-          if (trimmed.StartsWith(temp) == true)
+          if (trimmed.StartsWith(versionPrefix) == true)
           {
-            ver = trimmed.Remove(0, temp.Length);
+            ver = trimmed.Remove(0, versionPrefix.Length);
 
             break;
           }

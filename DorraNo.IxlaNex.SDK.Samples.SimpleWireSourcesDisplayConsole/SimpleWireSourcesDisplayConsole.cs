@@ -74,7 +74,7 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleWireSourcesDisplayConsole
                 Console.WriteLine(e.Error.Message);
             }
 
-            // Terminate program.
+            // Let Start go on to shut down.
             m_Done.Set();
         }
 
@@ -86,20 +86,20 @@ namespace DorraNo.IxlaNex.SDK.Samples.SimpleWireSourcesDisplayConsole
             Console.WriteLine("Your entitled wires - Description - wire codes.\n");
             // Top-level numbering runs across the whole list; child numbering restarts at 1 under
             // each parent.
-            int majorWireSources = 1;
-            int wireCodes = 1;
+            int wireNumber = 1;
+            int childNumber = 1;
             foreach (IWireInfo wire in wireSources)
             {
                 Console.WriteLine(string.Format("{0}) {1} - {2} - {3} - {4}",
-                    majorWireSources++, wire.Description, wire.ProviderName, wire.ServiceName, wire.Code));
+                    wireNumber++, wire.Description, wire.ProviderName, wire.ServiceName, wire.Code));
                 // If has children, then show children.
                 if (wire.HasChildren == true)
                 {
-                    wireCodes = 1;
+                    childNumber = 1;
                     foreach (IWireInfo child in wire.Children)
                     {
                         Console.WriteLine(string.Format("\t{0}) {1} - {2} - {3} - {4}",
-                            wireCodes++, child.Description, child.ProviderName, child.ServiceName, child.Code));
+                            childNumber++, child.Description, child.ProviderName, child.ServiceName, child.Code));
                     }
                 }
             }
