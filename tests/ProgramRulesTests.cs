@@ -8,13 +8,13 @@ using DorraNo.IxlaNex.SDK.Samples.SimpleSearchConsole;
 namespace DorraNo.IxlaNex.API.News.Tests
 {
     /// <summary>
-    /// Rules the program jobs rest on: 005's date ranges, the saved login and the wire selection
-    /// dialog.
+    /// Rules the program jobs rest on: SimpleSearchConsole's date ranges, the saved login and the
+    /// wire selection dialog.
     /// </summary>
     public class ProgramRulesTests
     {
         /// <summary>
-        /// Reads FilterInfo.txt with the given text, from the working folder as 005 does.
+        /// Reads FilterInfo.txt with the given text, from the working folder as SimpleSearchConsole does.
         /// </summary>
         private static FilterInfo Read(string text)
         {

@@ -149,7 +149,7 @@ namespace DorraNo.IxlaNex.API.News.Tests
                 StoreAlert(server, "*");
                 string dir = Folder(server.Port, "demo123", "// the file's filter replaces the stored *\nFilterString=IBM\n");
                 string exe = Exe("DorraNo.IxlaNex.SDK.Samples.SimpleAlertConsole", "SimpleAlertConsole.exe");
-                // 003 polls Console.KeyAvailable, which needs a terminal: script gives it a pty.
+                // SimpleAlertConsole polls Console.KeyAvailable, which needs a terminal: script gives it a pty.
                 using (Process p = Start("script", "-qfec \"mono '" + exe + "'\" /dev/null", dir))
                 {
                     List<string> seen = new List<string>();
